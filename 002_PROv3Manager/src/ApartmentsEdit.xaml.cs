@@ -7,8 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
-using PROv3Libraries.Entities.Settings;
-using PROv3Libraries.Entities;
 
 namespace PROv3Manager
 {

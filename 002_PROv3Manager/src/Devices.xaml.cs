@@ -50,35 +50,35 @@ namespace PROv3Manager
             // dashboard.
             switch (temp.DevType)
             {
-                case ProV3DeviceClass.eDevType.VIDEO_SWITCH:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     m.ChangePage("videoSW2");
                     break;
-                case ProV3DeviceClass.eDevType.I_O_CONTROLLER_MODULE:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     m.ChangePage("proIO");
                     break;
-                case ProV3DeviceClass.eDevType.INTERCOM_MONITOR:
+                case ProV3DeviceClass.eDevType.eDT_MPRO7:
                     m.ChangePage("monitors");
                     break;
 
-                case ProV3DeviceClass.eDevType.PRO_TOUCH_DISPLAY:
+                case ProV3DeviceClass.eDevType.eDT_UPRO:
                     m.ChangePage("upro");
                     break;
-                case ProV3DeviceClass.eDevType.UNIFY_PRO_IP_DISPLAY:
+                case ProV3DeviceClass.eDevType.eDT_UMPRO4:
                     ((PROv3Libraries.ProV3DeviceClass)m._umproToEdit).SoftVer = temp.SoftVer;
                     m.ChangePage("umpro");
                     break;
-                case ProV3DeviceClass.eDevType.PRO_5_DISPLAY:
+                case ProV3DeviceClass.eDevType.eDT_xPRO800:
                     m.ChangePage("xpro800");
                     break;
-                case ProV3DeviceClass.eDevType.PRO_X_PANEL_PRO_5_DISPLAY:
+                case ProV3DeviceClass.eDevType.eDT_xPRO800V:
                     m.ChangePage("xpro800video");
                     break;
-                case ProV3DeviceClass.eDevType.MULTIGATE:
+                case ProV3DeviceClass.eDevType.eDT_Multigate:
                     m.ChangePage("multigate");
                     break;
-                case ProV3DeviceClass.eDevType.ENTRY_PANEL:
-                case ProV3DeviceClass.eDevType.DOOR_PANEL:
-                case ProV3DeviceClass.eDevType.DIRECTORY_PANEL:
+                case ProV3DeviceClass.eDevType.eDT_PanelPro6NP:
+                case ProV3DeviceClass.eDevType.eDT_PanelProZS:
+                case ProV3DeviceClass.eDevType.eDT_MODULO:
                     m.ChangePage("panels");
                     break;
                 default:

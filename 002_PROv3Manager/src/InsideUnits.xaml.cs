@@ -140,8 +140,8 @@ namespace PROv3Manager
                         // Both types are cast to ProV3UMpro4Class. A row whose class does not
                         // match throws, and the outer catch then skips the rest of this handler,
                         // including the button and label updates.
-                        case ProV3DeviceClass.eDevType.Umpro5:
-                        case ProV3DeviceClass.eDevType.eUMpro:
+                        case ProV3DeviceClass.eDevType.eDT_UPRO:
+                        case ProV3DeviceClass.eDevType.eDT_UMPRO4:
                             ProV3UMpro4Class tempUmpro = parent.readedUmproList.Find(x => x.MAC == castedDevice.MAC);
                             if (!((ProV3UMpro4Class)device).Compare(tempUmpro) && tempUmpro != null)
                             {
@@ -150,7 +150,7 @@ namespace PROv3Manager
                                 BoldDevicesFont();
                             }
                             break;
-                        case ProV3DeviceClass.eDevType.eMPro7:
+                        case ProV3DeviceClass.eDevType.eDT_MPRO7:
                             ProV3Mpro7Class tempMpro7 = parent.readedMonitorList.Find(x => x.MAC == castedDevice.MAC);
                             if (!((ProV3Mpro7Class)device).Compare(tempMpro7) && tempMpro7 != null)
                             {
@@ -159,8 +159,8 @@ namespace PROv3Manager
                                 BoldDevicesFont();
                             }
                             break;
-                        case ProV3DeviceClass.eDevType.Xpro7:
-                        case ProV3DeviceClass.eDevType.eXpro800:
+                        case ProV3DeviceClass.eDevType.eDT_xPRO800:
+                        case ProV3DeviceClass.eDevType.eDT_xPRO800V:
                             ProV3xPro800Class tempXpro800 = parent.readedXpro800List.Find(x => x.MAC == castedDevice.MAC);
                             if (!((ProV3xPro800Class)device).Compare(tempXpro800) && tempXpro800 != null)
                             {

@@ -50,7 +50,7 @@ namespace PROv3Manager
    InitializeComponent();
    ToggleAudioSettingsView(!toggledAudioSettingsInterface);
    ToggleVideoSettingsView(!toggledVideoSettingsInterface);
-   SetInterface(ProV3DeviceClass.eDevType.UMPRO4NEW1);
+   SetInterface(ProV3DeviceClass.eDevType.eDT_UMPRO4);
   }
 
   PointCollection MakeTriangle(bool first)
@@ -80,15 +80,15 @@ namespace PROv3Manager
    this.currentDevice = device;
    switch (((ProV3DeviceClass)device).DevType)
    {
-    case ProV3DeviceClass.eDevType.XPRO800:
-    case ProV3DeviceClass.eDevType.XPRO800VIDEO:
+    case ProV3DeviceClass.eDevType.eDT_xPRO800:
+    case ProV3DeviceClass.eDevType.eDT_xPRO800V:
      setXPro800Data((ProV3xPro800Class)device);
      break;
-    case ProV3DeviceClass.eDevType.MPRO7OLD1:
+    case ProV3DeviceClass.eDevType.eDT_MPRO7:
      setMpro7Data((ProV3Mpro7Class)device);
      break;
-    case ProV3DeviceClass.eDevType.UMPRO4NEW1:
-    case ProV3DeviceClass.eDevType.UPRO:
+    case ProV3DeviceClass.eDevType.eDT_UMPRO4:
+    case ProV3DeviceClass.eDevType.eDT_UPRO:
      setUMpro4Data((ProV3UMpro4Class)device);
      break;
    }
@@ -116,7 +116,7 @@ namespace PROv3Manager
    // enabled states it sets.
    this.setUMpro4Data(mpro7);
    this.setRadioButton(mpro7.RingGlobalType);
-   if (mpro7.DevType == ProV3DeviceClass.eDevType.MPRO7OLD1)
+   if (mpro7.DevType == ProV3DeviceClass.eDevType.eDT_MPRO7)
    {
     // Parse runs before the SoftVer check, so SoftVerString must be a parseable version even when
     // SoftVer is 0; otherwise Version.Parse throws out of setData.
@@ -276,12 +276,12 @@ namespace PROv3Manager
   {
    // A value other than NO or YES keeps the previous dipswitch state, and the address controls
    // follow that.
-   if (config == ProV3UMpro4Class.ModeConfigFromDpsw.NO)
+   if (config == ProV3UMpro4Class.ModeConfigFromDpsw.Dipswitch)
    {
     this.tsConfigDipswitch.IsOn = false;
     this.dipswitch = true;
    }
-   else if (config == ProV3UMpro4Class.ModeConfigFromDpsw.YES)
+   else if (config == ProV3UMpro4Class.ModeConfigFromDpsw.Memory)
    {
     this.tsConfigDipswitch.IsOn = true;
     this.dipswitch = false;
@@ -298,35 +298,35 @@ namespace PROv3Manager
    // MPRO7NEW1 and MDUO keep the full layout and leave the window height unchanged.
    switch (devType)
    {
-    case ProV3DeviceClass.eDevType.XPRO800:
+    case ProV3DeviceClass.eDevType.eDT_xPRO800:
      XPro800InterfaceSet();
      // The main window can be null, e.g. while the constructor runs before the main window exists.
      if (main != null)
       main.Height = 620;
      break;
-    case ProV3DeviceClass.eDevType.XPRO800VIDEO:
+    case ProV3DeviceClass.eDevType.eDT_xPRO800V:
      XPro800VideoInterfaceSet();
      if (main != null)
       main.Height = 650;
      break;
-    case ProV3DeviceClass.eDevType.UMPRO4NEW1:
+    case ProV3DeviceClass.eDevType.eDT_UMPRO4:
      UMPro4InterfaceSet();
      if (main != null)
       main.Height = 600;
      break;
-    case ProV3DeviceClass.eDevType.UPRO:
+    case ProV3DeviceClass.eDevType.eDT_UPRO:
      UproInterfaceSet();
      if (main != null)
       main.Height = 600;
      break;
-    case ProV3DeviceClass.eDevType.MPRO7OLD1:
+    case ProV3DeviceClass.eDevType.eDT_MPRO7:
      Mpro7InterfaceSet();
      if (main != null)
       main.Height = 600;
      break;
-    case ProV3DeviceClass.eDevType.MPRO7NEW1:
+    case ProV3DeviceClass.eDevType.eDT_NotDeclared:
      break;
-    case ProV3DeviceClass.eDevType.MDUO:
+    case ProV3DeviceClass.eDevType.eDT_PrzystawkaIP:
      break;
    }
    actualDevTypeInterface = devType;
@@ -393,7 +393,7 @@ namespace PROv3Manager
 
   private void ShowLessGlobalRingTypes(ProV3DeviceClass.eDevType devType)
   {
-   if (devType == ProV3DeviceClass.eDevType.UMPRO4NEW1)
+   if (devType == ProV3DeviceClass.eDevType.eDT_UMPRO4)
    {
     this.rb1.Visibility = System.Windows.Visibility.Collapsed;
     this.rb2.Visibility = System.Windows.Visibility.Collapsed;
@@ -404,7 +404,7 @@ namespace PROv3Manager
     this.rb7.Visibility = System.Windows.Visibility.Collapsed;
     this.rb8.Visibility = System.Windows.Visibility.Collapsed;
    }
-   else if (devType == ProV3DeviceClass.eDevType.XPRO800 || devType == ProV3DeviceClass.eDevType.XPRO800VIDEO)
+   else if (devType == ProV3DeviceClass.eDevType.eDT_xPRO800 || devType == ProV3DeviceClass.eDevType.eDT_xPRO800V)
    {
     // Hidden rather than Collapsed, so ring types 5 to 8 keep their space and the wrap panel
     // layout does not shift.
@@ -436,7 +436,7 @@ namespace PROv3Manager
    gdVideoColorSlider.Visibility = System.Windows.Visibility.Collapsed;
    // Brightness and colour are hidden for every caller. Passing XPRO800 also hides preview and the
    // whole video header, which is why UproInterfaceSet passes it.
-   if (devType == ProV3DeviceClass.eDevType.XPRO800)
+   if (devType == ProV3DeviceClass.eDevType.eDT_xPRO800)
    {
     lblEnablePreview.Visibility = System.Windows.Visibility.Collapsed;
     tglEnablePreview.Visibility = System.Windows.Visibility.Collapsed;
@@ -450,7 +450,7 @@ namespace PROv3Manager
   private void UproInterfaceSet()
   {
    UMPro4InterfaceSet();
-   ShowLessVideoSettings(ProV3DeviceClass.eDevType.XPRO800);
+   ShowLessVideoSettings(ProV3DeviceClass.eDevType.eDT_xPRO800);
   }
 
   private void UMPro4InterfaceSet()
@@ -465,8 +465,8 @@ namespace PROv3Manager
    lblConversationVolumeValue.Visibility = System.Windows.Visibility.Collapsed;
    gdConversationVolumeSlider.Visibility = System.Windows.Visibility.Collapsed;
    lblRingGlobalType.Visibility = System.Windows.Visibility.Collapsed;
-   ShowLessGlobalRingTypes(ProV3DeviceClass.eDevType.UMPRO4NEW1);
-   ShowLessVideoSettings(ProV3DeviceClass.eDevType.UMPRO4NEW1);
+   ShowLessGlobalRingTypes(ProV3DeviceClass.eDevType.eDT_UMPRO4);
+   ShowLessVideoSettings(ProV3DeviceClass.eDevType.eDT_UMPRO4);
    HideXProSettings();
   }
 
@@ -477,13 +477,13 @@ namespace PROv3Manager
 
   private void XPro800InterfaceSet()
   {
-   ShowLessGlobalRingTypes(ProV3DeviceClass.eDevType.XPRO800);
-   ShowLessVideoSettings(ProV3DeviceClass.eDevType.XPRO800);
+   ShowLessGlobalRingTypes(ProV3DeviceClass.eDevType.eDT_xPRO800);
+   ShowLessVideoSettings(ProV3DeviceClass.eDevType.eDT_xPRO800);
   }
 
   private void XPro800VideoInterfaceSet()
   {
-   ShowLessGlobalRingTypes(ProV3DeviceClass.eDevType.XPRO800VIDEO);
+   ShowLessGlobalRingTypes(ProV3DeviceClass.eDevType.eDT_xPRO800V);
   }
 
   private void RadioButton_Checked(object sender, RoutedEventArgs e)
@@ -632,11 +632,11 @@ namespace PROv3Manager
    {
     if (this.dipswitch)
     {
-     ((ProV3UMpro4Class)this.currentDevice).ModeConfigFromDpsw1 = ProV3UMpro4Class.ModeConfigFromDpsw.NO;
+     ((ProV3UMpro4Class)this.currentDevice).ModeConfigFromDpsw1 = ProV3UMpro4Class.ModeConfigFromDpsw.Dipswitch;
     }
     else
     {
-     ((ProV3UMpro4Class)this.currentDevice).ModeConfigFromDpsw1 = ProV3UMpro4Class.ModeConfigFromDpsw.YES;
+     ((ProV3UMpro4Class)this.currentDevice).ModeConfigFromDpsw1 = ProV3UMpro4Class.ModeConfigFromDpsw.Memory;
     }
    }
    catch { };

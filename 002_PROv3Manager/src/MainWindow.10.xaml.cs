@@ -30,7 +30,7 @@ namespace PROv3Manager
                         ProV3DeviceClass proV3DeviceClass = (ProV3DeviceClass)device;
                         proV3DeviceClass.AdoptDevice(proV3DeviceClass);
                         CommunicationClass.eCommExaminationStatus unlockstatus;
-                        if (proV3DeviceClass.DevType == ProV3DeviceClass.eDevType.mPro7)
+                        if (proV3DeviceClass.DevType == ProV3DeviceClass.eDevType.eDT_MPRO7)
                         {
                             // Version compares each number separately, not as text. So "3.0.10" is
                             // newer than "3.0.7", because 10 > 7, and "3.0.6" is older. A string
@@ -41,45 +41,45 @@ namespace PROv3Manager
                             // FlagUnlock says.
                             if (correctVer < version)
                             {
-                                unlockstatus = CommunicationClass.eCommExaminationStatus.error;
+                                unlockstatus = CommunicationClass.eCommExaminationStatus.eCommES_unblocked;
                             }
                             else if (((ProV3Mpro7Class)device).FlagUnlock)
-                                unlockstatus = CommunicationClass.eCommExaminationStatus.error;
+                                unlockstatus = CommunicationClass.eCommExaminationStatus.eCommES_unblocked;
                             else
-                                unlockstatus = CommunicationClass.eCommExaminationStatus.none;
+                                unlockstatus = CommunicationClass.eCommExaminationStatus.eCommES_blocked;
                         }
                         else
                         {
                             if (proV3DeviceClass.FlagUnlock)
-                                unlockstatus = CommunicationClass.eCommExaminationStatus.error;
+                                unlockstatus = CommunicationClass.eCommExaminationStatus.eCommES_unblocked;
                             else
-                                unlockstatus = CommunicationClass.eCommExaminationStatus.none;
+                                unlockstatus = CommunicationClass.eCommExaminationStatus.eCommES_blocked;
                         }
 
-                        if (unlockstatus == CommunicationClass.eCommExaminationStatus.error)
+                        if (unlockstatus == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                         {
                             // Read settings
-                            CommunicationClass.eCommExaminationStatus status = CommunicationClass.eCommExaminationStatus.preparation;
+                            CommunicationClass.eCommExaminationStatus status = CommunicationClass.eCommExaminationStatus.eCommES_error;
 
                             // Any other DevType leaves status at preparation, so it falls through
                             // to the error dialog below.
                             switch (proV3DeviceClass.DevType)
                             {
-                                case ProV3DeviceClass.eDevType.Pro800Call:
-                                case ProV3DeviceClass.eDevType.Pro800Cdn:
+                                case ProV3DeviceClass.eDevType.eDT_xPRO800:
+                                case ProV3DeviceClass.eDevType.eDT_xPRO800V:
                                     {
                                         ProV3xPro800Class p = (ProV3xPro800Class)device;
                                         status = communicator.ExamineProV3Device(ref hwSender, ref p);
                                     }
                                     break;
-                                case ProV3DeviceClass.eDevType.mPro7:
+                                case ProV3DeviceClass.eDevType.eDT_MPRO7:
                                     {
                                         ProV3Mpro7Class m = (ProV3Mpro7Class)device;
                                         status = communicator.ExamineProV3Device(ref hwSender, ref m);
                                     }
                                     break;
-                                case ProV3DeviceClass.eDevType.uMpro4:
-                                case ProV3DeviceClass.eDevType.uMpro4im:
+                                case ProV3DeviceClass.eDevType.eDT_UMPRO4:
+                                case ProV3DeviceClass.eDevType.eDT_UPRO:
                                     {
                                         ProV3UMpro4Class m = (ProV3UMpro4Class)device;
                                         status = communicator.ExamineProV3Device(ref hwSender, ref m);
@@ -88,7 +88,7 @@ namespace PROv3Manager
                             }
 
 
-                            if (status == CommunicationClass.eCommExaminationStatus.success)
+                            if (status == CommunicationClass.eCommExaminationStatus.eCommES_ok)
                             {
                                 if (ProgressAlert.IsOpen)
                                     ProgressAlert.CloseAsync();
@@ -113,7 +113,7 @@ namespace PROv3Manager
                             // Older mPro7 firmware is marked unlocked only after a successful
                             // read. savedInsideUnitSettings enables the editor only when
                             // FlagUnlock is true.
-                            if (proV3DeviceClass.DevType == ProV3DeviceClass.eDevType.mPro7)
+                            if (proV3DeviceClass.DevType == ProV3DeviceClass.eDevType.eDT_MPRO7)
                             {
                                 System.Version correctVer = System.Version.Parse(proV3DeviceClass.SoftVerString);
                                 System.Version version = System.Version.Parse("3.0.7");
@@ -128,8 +128,8 @@ namespace PROv3Manager
                             insideUnits.dgdInsideUnits.ItemsSource = null;
                             switch (proV3DeviceClass.DevType)
                             {
-                                case ProV3DeviceClass.eDevType.Pro800Call:
-                                case ProV3DeviceClass.eDevType.Pro800Cdn:
+                                case ProV3DeviceClass.eDevType.eDT_xPRO800:
+                                case ProV3DeviceClass.eDevType.eDT_xPRO800V:
                                     // Only units of the exact same DevType are listed, so
                                     // Pro800Call and Pro800Cdn units never share the grid.
                                     List<ProV3xPro800Class> list9 = new List<ProV3xPro800Class>();
@@ -141,12 +141,12 @@ namespace PROv3Manager
                                     insideUnits.dgdInsideUnits.ItemsSource = list9;
                                     _xpro800ToEdit = ((ProV3xPro800Class)device);
                                     break;
-                                case ProV3DeviceClass.eDevType.mPro7:
+                                case ProV3DeviceClass.eDevType.eDT_MPRO7:
                                     insideUnits.dgdInsideUnits.ItemsSource = _monitorList;
                                     _monitorToEdit = ((ProV3Mpro7Class)device);
                                     break;
-                                case ProV3DeviceClass.eDevType.uMpro4:
-                                case ProV3DeviceClass.eDevType.uMpro4im:
+                                case ProV3DeviceClass.eDevType.eDT_UMPRO4:
+                                case ProV3DeviceClass.eDevType.eDT_UPRO:
                                     List<ProV3UMpro4Class> list7 = new List<ProV3UMpro4Class>();
                                     foreach (ProV3UMpro4Class device2 in _umproList)
                                     {
@@ -201,7 +201,7 @@ namespace PROv3Manager
                 proIOToEdit = _ioMiniToEdit;
                 proIOToEdit.AdoptDevice(proIOToEdit);
                 CommunicationClass.eCommExaminationStatus status = communicator.ExamineProV3Device(ref hwSender, ref proIOToEdit);
-                if (status != CommunicationClass.eCommExaminationStatus.success)
+                if (status != CommunicationClass.eCommExaminationStatus.eCommES_ok)
                 {
                     // The dialog is wrapped on its own so that a failure to show it still reaches
                     // return null.
@@ -240,7 +240,7 @@ namespace PROv3Manager
                 videoSw2Edit = _videoSw2MiniToEdit;
                 videoSw2Edit.AdoptDevice(videoSw2Edit);
                 CommunicationClass.eCommExaminationStatus status = communicator.ExamineProV3Device(ref hwSender, ref videoSw2Edit);
-                if (status != CommunicationClass.eCommExaminationStatus.success)
+                if (status != CommunicationClass.eCommExaminationStatus.eCommES_ok)
                 {
                     try
                     {
@@ -274,15 +274,15 @@ namespace PROv3Manager
                 ProV3DeviceClass panelEditx = (ProV3DeviceClass)panelEdit;
                 panelEditx.AdoptDevice(panelEditx);
 
-                CommunicationClass.eCommExaminationStatus unlockstatus = CommunicationClass.eCommExaminationStatus.preparation;
-                CommunicationClass.eCommExaminationStatus status = CommunicationClass.eCommExaminationStatus.preparation;
+                CommunicationClass.eCommExaminationStatus unlockstatus = CommunicationClass.eCommExaminationStatus.eCommES_error;
+                CommunicationClass.eCommExaminationStatus status = CommunicationClass.eCommExaminationStatus.eCommES_error;
 
                 // Device-order checking is paused while unlock and examine talk to the panel, and
                 // it is switched back on below.
                 hwChecker._checkDeviceOrder = false;
                 switch (panelEditx.DevType)
                 {
-                    case ProV3DeviceClass.eDevType.Panel230:
+                    case ProV3DeviceClass.eDevType.eDT_PanelPro6NP:
                         {
                             ProV3PanelClass p = (ProV3PanelClass)panelEdit;
                             // A panel already flagged as unlocked skips the unlock exchange.
@@ -290,49 +290,49 @@ namespace PROv3Manager
                             // here or returned by UnlockProV3Device.
                             if (panelEditx.FlagUnlock)
                             {
-                                unlockstatus = CommunicationClass.eCommExaminationStatus.error;
+                                unlockstatus = CommunicationClass.eCommExaminationStatus.eCommES_unblocked;
                             }
                             else
                             {
                                 unlockstatus = communicator.UnlockProV3Device(ref hwSender, ref p);
                             }
-                            if (unlockstatus == CommunicationClass.eCommExaminationStatus.error)
+                            if (unlockstatus == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
                                 status = communicator.ExamineProV3Device(ref hwSender, ref p);
                             }
                         }
                         break;
-                    case ProV3DeviceClass.eDevType.PanelZS:
+                    case ProV3DeviceClass.eDevType.eDT_PanelProZS:
                         {
                             ProV3PanelZSClass p = (ProV3PanelZSClass)panelEdit;
                             if (panelEditx.FlagUnlock)
                             {
-                                unlockstatus = CommunicationClass.eCommExaminationStatus.error;
+                                unlockstatus = CommunicationClass.eCommExaminationStatus.eCommES_unblocked;
                             }
                             else
                             {
                                 unlockstatus = communicator.UnlockProV3Device(ref hwSender, ref p);
                             }
 
-                            if (unlockstatus == CommunicationClass.eCommExaminationStatus.error)
+                            if (unlockstatus == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
                                 status = communicator.ExamineProV3Device(ref hwSender, ref p);
                             }
                         }
                         break;
-                    case ProV3DeviceClass.eDevType.UH502S:
+                    case ProV3DeviceClass.eDevType.eDT_MODULO:
                         {
                             ProV3ModuloClass p = (ProV3ModuloClass)panelEdit;
                             if (panelEditx.FlagUnlock)
                             {
-                                unlockstatus = CommunicationClass.eCommExaminationStatus.error;
+                                unlockstatus = CommunicationClass.eCommExaminationStatus.eCommES_unblocked;
                             }
                             else
                             {
                                 unlockstatus = communicator.UnlockProV3Device(ref hwSender, ref p);
                             }
 
-                            if (unlockstatus == CommunicationClass.eCommExaminationStatus.error)
+                            if (unlockstatus == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
                                 status = communicator.ExamineProV3Device(ref hwSender, ref p);
                             }
@@ -343,7 +343,7 @@ namespace PROv3Manager
                 // devType is updated before the result check, so it changes even when the read
                 // fails.
                 panels.devType = panelEditx.DevType;
-                if (status == CommunicationClass.eCommExaminationStatus.success)
+                if (status == CommunicationClass.eCommExaminationStatus.eCommES_ok)
                 {
                     if (ProgressAlert.IsOpen)
                         ProgressAlert.CloseAsync();
@@ -384,9 +384,9 @@ namespace PROv3Manager
             try
             {
                 multigateEdit.AdoptDevice(multigateEdit);
-                if (communicator.UnlockProV3Device(ref hwSender, ref multigateEdit) == CommunicationClass.eCommExaminationStatus.error)
+                if (communicator.UnlockProV3Device(ref hwSender, ref multigateEdit) == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                 {
-                    if (communicator.ExamineProV3Device(ref hwSender, ref multigateEdit) == CommunicationClass.eCommExaminationStatus.success)
+                    if (communicator.ExamineProV3Device(ref hwSender, ref multigateEdit) == CommunicationClass.eCommExaminationStatus.eCommES_ok)
                     {
                         if (ProgressAlert.IsOpen)
                             ProgressAlert.CloseAsync();
@@ -542,9 +542,9 @@ namespace PROv3Manager
                 ProV3VideoSw2Mini device = (ProV3VideoSw2Mini)modules.videoSW2MiniSettings.dgdVideoSW2Mini.SelectedItem;
 
                 if (dipswitch)
-                    device.ModeConfigFromDpsw1 = ProV3VideoSw2Mini.ModeConfigFromDpsw.Enabled;
+                    device.ModeConfigFromDpsw1 = ProV3VideoSw2Mini.ModeConfigFromDpsw.Dipswitch;
                 else
-                    device.ModeConfigFromDpsw1 = ProV3VideoSw2Mini.ModeConfigFromDpsw.Disabled;
+                    device.ModeConfigFromDpsw1 = ProV3VideoSw2Mini.ModeConfigFromDpsw.Memory;
             }
             catch
             {
@@ -561,9 +561,9 @@ namespace PROv3Manager
                 ProV3IoMiniClass device = (ProV3IoMiniClass)modules.proIOSettings.dgdProIOs.SelectedItem;
 
                 if (dipswitch)
-                    device.ModeConfigFromDpsw1 = ProV3IoMiniClass.ModeConfigFromDpsw.Enabled;
+                    device.ModeConfigFromDpsw1 = ProV3IoMiniClass.ModeConfigFromDpsw.Dipswitch;
                 else
-                    device.ModeConfigFromDpsw1 = ProV3IoMiniClass.ModeConfigFromDpsw.Disabled;
+                    device.ModeConfigFromDpsw1 = ProV3IoMiniClass.ModeConfigFromDpsw.Memory;
 
                 // Only ModeOutputWithElock1 depends on eLock. ModeOutputMode1 follows modeIO the
                 // same way in both branches.

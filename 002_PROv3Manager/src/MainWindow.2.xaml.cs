@@ -157,10 +157,10 @@ namespace PROv3Manager
             }
             // eElAndStrk maps to the electrolock option and eRelay to the relay option. Every
             // other lock type falls to the reverse option.
-            if (_panelToEdit.ElockType == ProV3PanelClass.eLockType.eElAndStrk)
+            if (_panelToEdit.ElockType == ProV3PanelClass.eLockType.lt_electroLock)
             {
                 panels.panelsettings.optOutputTypeElectrolock.IsChecked = true;
-            }else if (ProV3PanelClass.eLockType.eRelay == _panelToEdit.ElockType)
+            }else if (ProV3PanelClass.eLockType.lt_relay == _panelToEdit.ElockType)
             {
                 panels.panelsettings.optOutputTypeRelay.IsChecked = true;
             }
@@ -192,7 +192,7 @@ namespace PROv3Manager
             Version softVer = Version.Parse(_panelToEdit.SoftVerString);
             Version firmVersion = Version.Parse("3.0.8");
             //add only to new created panels
-            if ((softVer < firmVersion) && (!isZsPanel) && ((_panelToEdit.DevType != ProV3DeviceClass.eDevType.eProprZS)))
+            if ((softVer < firmVersion) && (!isZsPanel) && ((_panelToEdit.DevType != ProV3DeviceClass.eDevType.eDT_PanelProZS)))
             {
                 // Non-ZS firmware below 3.0.8 keeps both input options and the ring address
                 // locked.
@@ -252,37 +252,37 @@ namespace PROv3Manager
                 case DevTypes.outsideUints:
                     camera = new Device
                     {
-                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.ePropr),
-                        DevType = ProV3DeviceClass.eDevType.ePropr
+                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eDT_PanelPro6NP),
+                        DevType = ProV3DeviceClass.eDevType.eDT_PanelPro6NP
                     };
                     dev.Add(camera);
 
                     camera = new Device
                     {
-                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.ePropr4),
-                        DevType = ProV3DeviceClass.eDevType.ePropr4
+                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eDT_MODULO),
+                        DevType = ProV3DeviceClass.eDevType.eDT_MODULO
                     };
                     dev.Add(camera);
                     break;
                 case DevTypes.insideUnits:
                     camera = new Device
                     {
-                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eMonitorPlus),
-                        DevType = ProV3DeviceClass.eDevType.eMonitorPlus
+                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eDT_MPRO7),
+                        DevType = ProV3DeviceClass.eDevType.eDT_MPRO7
                     };
                     dev.Add(camera);
 
                     camera = new Device
                     {
-                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eXpro),
-                        DevType = ProV3DeviceClass.eDevType.eXpro
+                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eDT_UPRO),
+                        DevType = ProV3DeviceClass.eDevType.eDT_UPRO
                     };
                     dev.Add(camera);
 
                     camera = new Device
                     {
-                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eMaster),
-                        DevType = ProV3DeviceClass.eDevType.eMaster
+                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eDT_UMPRO4),
+                        DevType = ProV3DeviceClass.eDevType.eDT_UMPRO4
                     };
                     // Exactly one of the two eMaster entries is listed. Below 3.0.7 it carries the
                     // library name, from 3.0.7 on the resource label: 3.0.6 gets the first, 3.0.7
@@ -296,7 +296,7 @@ namespace PROv3Manager
                     camera = new Device
                     {
                         Name = Resources["lblDevLabelMPRO"].ToString(),
-                        DevType = ProV3DeviceClass.eDevType.eMaster
+                        DevType = ProV3DeviceClass.eDevType.eDT_UMPRO4
                     };
                     if (version >= monitorColorChange)
                     {
@@ -305,15 +305,15 @@ namespace PROv3Manager
 
                     camera = new Device
                     {
-                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eMonitorProUpg),
-                        DevType = ProV3DeviceClass.eDevType.eMonitorProUpg
+                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eDT_xPRO800),
+                        DevType = ProV3DeviceClass.eDevType.eDT_xPRO800
                     };
                     dev.Add(camera);
 
                     camera = new Device
                     {
-                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eXpro800),
-                        DevType = ProV3DeviceClass.eDevType.eXpro800
+                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eDT_xPRO800V),
+                        DevType = ProV3DeviceClass.eDevType.eDT_xPRO800V
                     };
                     dev.Add(camera);
                     break;
@@ -321,14 +321,14 @@ namespace PROv3Manager
                 case DevTypes.modules:
                     camera = new Device
                     {
-                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eProIO),
-                        DevType = ProV3DeviceClass.eDevType.eProIO
+                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eDT_PRO_IO60),
+                        DevType = ProV3DeviceClass.eDevType.eDT_PRO_IO60
                     };
                     dev.Add(camera);
                     camera = new Device
                     {
-                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eVideoSw2Mini),
-                        DevType = ProV3DeviceClass.eDevType.eVideoSw2Mini
+                        Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eDT_VideoSW2Mini),
+                        DevType = ProV3DeviceClass.eDevType.eDT_VideoSW2Mini
                     };
                     dev.Add(camera);
                     break;
@@ -389,7 +389,7 @@ namespace PROv3Manager
                 // Passing 3.0.7 lists the resource-labelled eMaster entry rather than the
                 // library-named one.
                 btnDeviceSelect.ItemsSource = GetDevicesName(DevTypes.insideUnits, new Version("3.0.7"));
-                insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eMonitorPlus);
+                insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eDT_MPRO7);
                 cntMainContent.Content = insideUnits;
             }
             else if (page == "software")
@@ -414,7 +414,7 @@ namespace PROv3Manager
                 btnDeviceSelect.Visibility = Visibility.Visible;
                 btnDeviceSelect.ItemsSource = GetDevicesName(DevTypes.modules, new Version());
                 cntMainContent.Content = modules;
-                modules.SetInterface(ProV3DeviceClass.eDevType.eVideoSw2Mini);
+                modules.SetInterface(ProV3DeviceClass.eDevType.eDT_VideoSW2Mini);
             }
             else if (page == "proIO")
             {
@@ -424,7 +424,7 @@ namespace PROv3Manager
                 btnDeviceSelect.Visibility = Visibility.Visible;
                 btnDeviceSelect.ItemsSource = GetDevicesName(DevTypes.modules, new Version());
                 cntMainContent.Content = modules;
-                modules.SetInterface(ProV3DeviceClass.eDevType.eProIO);
+                modules.SetInterface(ProV3DeviceClass.eDevType.eDT_PRO_IO60);
             }
             else if (page == "umpro")
             {
@@ -437,7 +437,7 @@ namespace PROv3Manager
                 // the library-named eMaster entry. SoftVerString must parse or the Version
                 // constructor throws.
                 btnDeviceSelect.ItemsSource = GetDevicesName(DevTypes.insideUnits, new Version(_umproToEdit.SoftVerString));
-                insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eMaster);
+                insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eDT_UMPRO4);
                 cntMainContent.Content = insideUnits;
                 // The insideUnits page reads this flag to pick a height of 700 for the xpro800
                 // interfaces.
@@ -451,7 +451,7 @@ namespace PROv3Manager
                 lblTopBarTitle.Visibility = Visibility.Visible;
                 btnDeviceSelect.Visibility = Visibility.Visible;
                 btnDeviceSelect.ItemsSource = GetDevicesName(DevTypes.insideUnits, new Version("3.0.7"));
-                insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eXpro);
+                insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eDT_UPRO);
                 cntMainContent.Content = insideUnits;
                 _isXpro800Interface = false;
             }
@@ -463,7 +463,7 @@ namespace PROv3Manager
                 lblTopBarTitle.Visibility = Visibility.Visible;
                 btnDeviceSelect.Visibility = Visibility.Visible;
                 btnDeviceSelect.ItemsSource = GetDevicesName(DevTypes.insideUnits, new Version("3.0.7"));
-                insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eMonitorProUpg);
+                insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eDT_xPRO800);
                 cntMainContent.Content = insideUnits;
                 _isXpro800Interface = true;
             }
@@ -475,7 +475,7 @@ namespace PROv3Manager
                 lblTopBarTitle.Visibility = Visibility.Visible;
                 btnDeviceSelect.Visibility = Visibility.Visible;
                 btnDeviceSelect.ItemsSource = GetDevicesName(DevTypes.insideUnits, new Version("3.0.7"));
-                insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eXpro800);
+                insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eDT_xPRO800V);
                 cntMainContent.Content = insideUnits;
                 _isXpro800Interface = true;
             }
@@ -511,7 +511,7 @@ namespace PROv3Manager
                 }
                 // When the current interface type is not in the list, the page falls back to the
                 // eMaster interface.
-                if (findDevice == false) { insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eMaster); }
+                if (findDevice == false) { insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eDT_UMPRO4); }
             }
             else if (page == "multigate")
             {

@@ -78,28 +78,28 @@ namespace PROv3Manager
                     {
                         switch (selectedDevice.DevType)
                         {
-                            case ProV3DeviceClass.eDevType.Panel:
+                            case ProV3DeviceClass.eDevType.eDT_PanelPro6NP:
                                 dashboard.lblDevice.Content = (string)this.Resources["lblDevLabelFamilioPro6NpV3"];
                                 break;
-                            case ProV3DeviceClass.eDevType.NoDevice:
+                            case ProV3DeviceClass.eDevType.eDT_NotDeclared:
                                 dashboard.lblDevice.Content = (string)this.Resources["lblDevLabelNone"];
                                 break;
-                            case ProV3DeviceClass.eDevType.MPro_7:
+                            case ProV3DeviceClass.eDevType.eDT_MPRO7:
                                 dashboard.lblDevice.Content = (string)this.Resources["lblDevLabelMPRO7"];
                                 break;
-                            case ProV3DeviceClass.eDevType.Module:
+                            case ProV3DeviceClass.eDevType.eDT_MODULO:
                                 dashboard.lblDevice.Content = (string)this.Resources["lblDevLabelModulo"];
                                 break;
-                            case ProV3DeviceClass.eDevType.xPro800:
+                            case ProV3DeviceClass.eDevType.eDT_xPRO800:
                                 dashboard.lblDevice.Content = (string)this.Resources["lblDevLabelXPRO800"];
                                 break;
-                            case ProV3DeviceClass.eDevType.xPro800Video:
+                            case ProV3DeviceClass.eDevType.eDT_xPRO800V:
                                 dashboard.lblDevice.Content = (string)this.Resources["lblDevLabelXPRO800Video"];
                                 break;
-                            case ProV3DeviceClass.eDevType.UPro:
+                            case ProV3DeviceClass.eDevType.eDT_UPRO:
                                 dashboard.lblDevice.Content = (string)this.Resources["lblDevLabelUPRO"];
                                 break;
-                            case ProV3DeviceClass.eDevType.UMPRO4:
+                            case ProV3DeviceClass.eDevType.eDT_UMPRO4:
                                 System.Version vers = new Version(selectedDevice.SoftVerString);
                                 if (new Version("3.0.6") < vers)
                                 {
@@ -110,10 +110,10 @@ namespace PROv3Manager
                                     dashboard.lblDevice.Content = (string)this.Resources["lblDevLabelUMPRO4"];
                                 }
                                 break;
-                            case ProV3DeviceClass.eDevType.Multigate:
+                            case ProV3DeviceClass.eDevType.eDT_Multigate:
                                 dashboard.lblDevice.Content = (string)this.Resources["lblDevLabelMultigate"];
                                 break;
-                            case ProV3DeviceClass.eDevType.ComoProCode:
+                            case ProV3DeviceClass.eDevType.eDT_PanelProZS:
                                 dashboard.lblDevice.Content = (string)this.Resources["lblDevLabelComoProCode"];
                                 break;
                             default:
@@ -126,7 +126,7 @@ namespace PROv3Manager
                     // rebuilt from fresh copies and each copy is unlocked. Every unit that answers
                     // OK gets one more copy in the matching readed list and starts the refresh
                     // timer.
-                    if (ProV3DeviceClass.eDevType.Panel == selectedDevice.DevType)
+                    if (ProV3DeviceClass.eDevType.eDT_PanelPro6NP == selectedDevice.DevType)
                     {
                         if (_lastCdnUsbStatus)
                         {
@@ -164,7 +164,7 @@ namespace PROv3Manager
                             // _panelToEdit is passed by ref, so UnlockProV3Device may replace the
                             // field itself. clonedPanel keeps the instance that was added to
                             // _panelList, and the DevType below is set on that instance.
-                            if (communicator.UnlockProV3Device(ref hwSender, ref _panelToEdit) == CommunicationClass.eCommExaminationStatus.OK)
+                            if (communicator.UnlockProV3Device(ref hwSender, ref _panelToEdit) == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
                                 isPanelConnected = true;
                                 tmrRefreshConnectedDevice.Start();
@@ -217,7 +217,7 @@ namespace PROv3Manager
                             }
                         }
                     }
-                    else if (ProV3DeviceClass.eDevType.MPro_7 == selectedDevice.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_MPRO7 == selectedDevice.DevType)
                     {
                         if (_lastCdnUsbStatus)
                         {
@@ -263,14 +263,14 @@ namespace PROv3Manager
                             CommunicationClass.eCommExaminationStatus status;
                             if (firstVersion < secondVersion)
                             {
-                                status = CommunicationClass.eCommExaminationStatus.OK;
+                                status = CommunicationClass.eCommExaminationStatus.eCommES_unblocked;
                             }
                             else
                             {
                                 clonedMonitor.PasswordToUnlock = pass;
                                 status = communicator.UnlockProV3Device(ref hwSender, ref clonedMonitor);
                             }
-                            if (status == CommunicationClass.eCommExaminationStatus.OK)
+                            if (status == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
                                 counter++;
                                 oneExists = true;
@@ -329,7 +329,7 @@ namespace PROv3Manager
                         }
 
                     }
-                    else if (ProV3DeviceClass.eDevType.IoMini == selectedDevice.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_PRO_IO60 == selectedDevice.DevType)
                     {
                         if (_lastCdnUsbStatus)
                         {
@@ -356,7 +356,7 @@ namespace PROv3Manager
                             // that did not answer are still listed. Only those that answered OK
                             // reach readedIo60List.
                             _io60List.Add(clonedIo);
-                            if (status == CommunicationClass.eCommExaminationStatus.OK)
+                            if (status == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
                                 oneExists = true;
                                 isIO60Connected = true;
@@ -386,7 +386,7 @@ namespace PROv3Manager
                             }
                         }
                     }
-                    else if (ProV3DeviceClass.eDevType.VideoSw2Mini == selectedDevice.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_VideoSW2Mini == selectedDevice.DevType)
                     {
                         if (_lastCdnUsbStatus)
                         {
@@ -408,7 +408,7 @@ namespace PROv3Manager
                             // the result.
                             _videoSw2MiniToEdit.PasswordToUnlock = Convert.ToUInt16(devices.pwdManagementPassword.Text);
                             _videoSw2List.Add(clonedVideoSw2);
-                            if (communicator.UnlockProV3Device(ref hwSender, ref _videoSw2MiniToEdit) == CommunicationClass.eCommExaminationStatus.OK)
+                            if (communicator.UnlockProV3Device(ref hwSender, ref _videoSw2MiniToEdit) == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
                                 oneExists = true;
                                 isVideoSWConnected = true;
@@ -439,7 +439,7 @@ namespace PROv3Manager
                             }
                         }
                     }
-                    else if (ProV3DeviceClass.eDevType.UMPRO4 == selectedDevice.DevType || ProV3DeviceClass.eDevType.UPro == selectedDevice.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_UMPRO4 == selectedDevice.DevType || ProV3DeviceClass.eDevType.eDT_UPRO == selectedDevice.DevType)
                     {
                         if (_lastCdnUsbStatus)
                         {
@@ -472,7 +472,7 @@ namespace PROv3Manager
                             // below count as not reached. They stay in _umproList but do not raise
                             // counter. The grid's ItemsSource is the local list, so the grid shows
                             // only units of the selected type.
-                            CommunicationClass.eCommExaminationStatus status = CommunicationClass.eCommExaminationStatus.NoAnswer;
+                            CommunicationClass.eCommExaminationStatus status = CommunicationClass.eCommExaminationStatus.eCommES_error;
                             clonedUPro4.PasswordToUnlock = pass;
                             //DO NOT read a module if it was not physically detected!
                             if (clonedUPro4.DevType == selectedDevice.DevType)
@@ -481,7 +481,7 @@ namespace PROv3Manager
                                 modules.Add(clonedUPro4);
                                 insideUnits.dgdInsideUnits.ItemsSource = modules;
                             }
-                            if (status == CommunicationClass.eCommExaminationStatus.OK)
+                            if (status == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
                                 counter++;
                                 oneExists = true;
@@ -526,7 +526,7 @@ namespace PROv3Manager
                             }
                         }
                     }
-                    else if (ProV3DeviceClass.eDevType.ComoProCode == selectedDevice.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_PanelProZS == selectedDevice.DevType)
                     {
                         if (_lastCdnUsbStatus)
                         {
@@ -546,7 +546,7 @@ namespace PROv3Manager
                             panels.dgdPanelContent.ItemsSource = _panelZSList;
                             _panelZSToEdit = clonedPanel;
                             _panelZSToEdit.PasswordToUnlock = pass;
-                            if (communicator.UnlockProV3Device(ref hwSender, ref _panelZSToEdit) == CommunicationClass.eCommExaminationStatus.OK)
+                            if (communicator.UnlockProV3Device(ref hwSender, ref _panelZSToEdit) == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
                                 // The ComoProCode branch also sets isPanelConnected, and it shares
                                 // the panel grid and panel settings with the Panel branch.
@@ -596,7 +596,7 @@ namespace PROv3Manager
 
 
                     }
-                    else if (ProV3DeviceClass.eDevType.Module == selectedDevice.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_MODULO == selectedDevice.DevType)
                     {
                         if (_lastCdnUsbStatus)
                         {
@@ -622,7 +622,7 @@ namespace PROv3Manager
                             // module's unlock and its failure message. It is switched back on
                             // before the next module.
                             hwChecker._checkDeviceOrder = false;
-                            if (communicator.UnlockProV3Device(ref hwSender, ref _moduloToEdit) == CommunicationClass.eCommExaminationStatus.OK)
+                            if (communicator.UnlockProV3Device(ref hwSender, ref _moduloToEdit) == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
                                 isModuloConnected = true;
                                 tmrRefreshConnectedDevice.Start();
@@ -671,7 +671,7 @@ namespace PROv3Manager
 
 
                     }
-                    else if (ProV3DeviceClass.eDevType.xPro800 == selectedDevice.DevType || ProV3DeviceClass.eDevType.xPro800Video == selectedDevice.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_xPRO800 == selectedDevice.DevType || ProV3DeviceClass.eDevType.eDT_xPRO800V == selectedDevice.DevType)
                     {
                         if (_lastCdnUsbStatus)
                         {
@@ -704,7 +704,7 @@ namespace PROv3Manager
                             // As in the UMPRO/UPro branch, only entries whose DevType equals the
                             // selected type are unlocked and shown. The rest keep NoAnswer and do
                             // not raise counter.
-                            CommunicationClass.eCommExaminationStatus status = CommunicationClass.eCommExaminationStatus.NoAnswer;
+                            CommunicationClass.eCommExaminationStatus status = CommunicationClass.eCommExaminationStatus.eCommES_error;
                             clonedXPro800.PasswordToUnlock = pass;
                             //DO NOT read a module if it was not physically detected!
                             if (clonedXPro800.DevType == selectedDevice.DevType)
@@ -713,7 +713,7 @@ namespace PROv3Manager
                                 modules.Add(clonedXPro800);
                                 insideUnits.dgdInsideUnits.ItemsSource = modules;
                             }
-                            if (status == CommunicationClass.eCommExaminationStatus.OK)
+                            if (status == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
                                 counter++;
                                 oneExists = true;
@@ -761,7 +761,7 @@ namespace PROv3Manager
                         }
 
                     }
-                    else if (ProV3DeviceClass.eDevType.Multigate == selectedDevice.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_Multigate == selectedDevice.DevType)
                     {
 
                         // Unlike the other branches, the Multigate list is reseeded with
@@ -781,11 +781,11 @@ namespace PROv3Manager
                             clonedMultigate.AdoptDevice(multigateDevice);
                             // DevType is forced to Multigate before the unlock, whatever type the
                             // adopted data carried.
-                            clonedMultigate.DevType = ProV3DeviceClass.eDevType.Multigate;
+                            clonedMultigate.DevType = ProV3DeviceClass.eDevType.eDT_Multigate;
                             clonedMultigate.PasswordToUnlock = Convert.ToUInt16(devices.pwdManagementPassword.Text);
                             CommunicationClass.eCommExaminationStatus status = communicator.UnlockProV3Device(ref hwSender, ref clonedMultigate);
                             _multigateList.Add(clonedMultigate);
-                            if (status == CommunicationClass.eCommExaminationStatus.OK)
+                            if (status == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
                                 oneExists = true;
                                 isMultigateConnected = true;

@@ -79,11 +79,11 @@ namespace PROv3Manager
                 // is set again on the wrapper.
                 foreach (ProV3DeviceClass device in _devicesForFirmwareUpdateList)
                 {
-                    if (ProV3DeviceClass.eDevType.DEVTYPE_MPRO7 == device.DevType)
+                    if (ProV3DeviceClass.eDevType.eDT_MPRO7 == device.DevType)
                     {
                         ProV3Mpro7Class tempDevice = new ProV3Mpro7Class();
                         tempDevice.AdoptDevice(device);
-                        tempDevice.DevType = ProV3DeviceClass.eDevType.DEVTYPE_MPRO7;
+                        tempDevice.DevType = ProV3DeviceClass.eDevType.eDT_MPRO7;
                         _monitorList.Add(tempDevice);
                         // The inside-units grid is shared by the MPRO7, UMPRO and XPRO800 lists.
                         // Each match rebinds it, so it shows the list of whichever of these types
@@ -99,11 +99,11 @@ namespace PROv3Manager
                             insideUnits.txtDevicesNotFound.Visibility = Visibility.Visible;
                         }
                     }
-                    else if (ProV3DeviceClass.eDevType.DEVTYPE_PROXL == device.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_PanelPro6NP == device.DevType)
                     {
                         ProV3PanelClass tempDevice = new ProV3PanelClass();
                         tempDevice.AdoptDevice(device);
-                        tempDevice.DevType = ProV3DeviceClass.eDevType.DEVTYPE_PROXL;
+                        tempDevice.DevType = ProV3DeviceClass.eDevType.eDT_PanelPro6NP;
                         _panelList.Add(tempDevice);
                         // The panel grid is shared by the PROXL, PRO_XS and NEW_MODULO lists. The
                         // last matching type decides which list is shown.
@@ -122,11 +122,11 @@ namespace PROv3Manager
                         // (below). Whichever of the two is met last wins.
                         panels.panelsettings.tglLockCodeChange.IsEnabled = false;
                     }
-                    else if (ProV3DeviceClass.eDevType.DEVTYPE_VIDEO_SW2 == device.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_VideoSW2Mini == device.DevType)
                     {
                         ProV3VideoSw2Mini tempDevice = new ProV3VideoSw2Mini();
                         tempDevice.AdoptDevice(device);
-                        tempDevice.DevType = ProV3DeviceClass.eDevType.DEVTYPE_VIDEO_SW2;
+                        tempDevice.DevType = ProV3DeviceClass.eDevType.eDT_VideoSW2Mini;
                         _videoSw2List.Add(tempDevice);
                         modules.videoSW2MiniSettings.dgdVideoSW2Mini.ItemsSource = null;
                         modules.videoSW2MiniSettings.dgdVideoSW2Mini.ItemsSource = _videoSw2List;
@@ -139,11 +139,11 @@ namespace PROv3Manager
                             modules.videoSW2MiniSettings.txtDevicesNotFound.Visibility = Visibility.Visible;
                         }
                     }
-                    else if (ProV3DeviceClass.eDevType.DEVTYPE_IO == device.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_PRO_IO60 == device.DevType)
                     {
                         ProV3IoMiniClass tempDevice = new ProV3IoMiniClass();
                         tempDevice.AdoptDevice(device);
-                        tempDevice.DevType = ProV3DeviceClass.eDevType.DEVTYPE_IO;
+                        tempDevice.DevType = ProV3DeviceClass.eDevType.eDT_PRO_IO60;
                         _io60List.Add(tempDevice);
                         modules.proIOSettings.dgdProIOs.ItemsSource = null;
                         modules.proIOSettings.dgdProIOs.ItemsSource = _io60List;
@@ -156,7 +156,7 @@ namespace PROv3Manager
                             modules.proIOSettings.txtDevicesNotFound.Visibility = Visibility.Visible;
                         }
                     }
-                    else if (ProV3DeviceClass.eDevType.DEVTYPE_UMPRO4 == device.DevType || ProV3DeviceClass.eDevType.DEVTYPE_MIP_UMPRO == device.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_UMPRO4 == device.DevType || ProV3DeviceClass.eDevType.eDT_UPRO == device.DevType)
                     {
                         ProV3UMpro4Class tempDevice = new ProV3UMpro4Class();
                         tempDevice.AdoptDevice(device);
@@ -174,7 +174,7 @@ namespace PROv3Manager
                             umproNotFound = true;
                         }
                     }
-                    else if (ProV3DeviceClass.eDevType.DEVTYPE_PRO_XS == device.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_PanelProZS == device.DevType)
                     {
                         ProV3PanelZSClass tempDevice = new ProV3PanelZSClass();
                         tempDevice.AdoptDevice(device);
@@ -194,7 +194,7 @@ namespace PROv3Manager
                         panels.panelsettings.tglLockCodeChange.IsEnabled = true;
 
                     }
-                    else if (ProV3DeviceClass.eDevType.DEVTYPE_XPRO800 == device.DevType || ProV3DeviceClass.eDevType.DEVTYPE_XPRO800_TOUCH == device.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_xPRO800 == device.DevType || ProV3DeviceClass.eDevType.eDT_xPRO800V == device.DevType)
                     {
                         ProV3xPro800Class tempDevice = new ProV3xPro800Class();
                         tempDevice.AdoptDevice(device);
@@ -212,11 +212,11 @@ namespace PROv3Manager
                             umproNotFound = true;
                         }
                     }
-                    else if (ProV3DeviceClass.eDevType.DEVTYPE_MULTI_GATE == device.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_Multigate == device.DevType)
                     {
                         ProV3MultigateClass tempDevice = new ProV3MultigateClass();
                         tempDevice.AdoptDevice(device);
-                        tempDevice.DevType = (ProV3DeviceClass.eDevType)ProV3DeviceClass.eDevType.DEVTYPE_MULTI_GATE;
+                        tempDevice.DevType = (ProV3DeviceClass.eDevType)ProV3DeviceClass.eDevType.eDT_Multigate;
                         _multigateList.Add(tempDevice);
                         multigate.dgdDevices.ItemsSource = null;
                         multigate.dgdDevices.ItemsSource = _multigateList;
@@ -230,7 +230,7 @@ namespace PROv3Manager
                             multigate.txtDevicesNotFound.Visibility = Visibility.Visible;
                         }
                     }
-                    else if (ProV3DeviceClass.eDevType.DEVTYPE_NEW_MODULO == device.DevType)
+                    else if (ProV3DeviceClass.eDevType.eDT_MODULO == device.DevType)
                     {
                         ProV3ModuloClass tempDevice = new ProV3ModuloClass();
                         tempDevice.AdoptDevice(device);

@@ -13,7 +13,6 @@ using PROv3Libraries;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.IconPacks;
-using MahApps.Metro.Behaviours;
 using MahApps.Metro;
 using Dropbox.Api;
 
@@ -357,25 +356,25 @@ namespace PROv3Manager
 
             switch((ProV3DeviceClass.eDevType)device.DevType)
             {
-                case ProV3DeviceClass.eDevType.interAct:
-                case ProV3DeviceClass.eDevType.ProV3xPro8:
-                case ProV3DeviceClass.eDevType.ProV3xPro8d:
-                case ProV3DeviceClass.eDevType.UMpro4_remake:
-                case ProV3DeviceClass.eDevType.ProV3xPro8e:
+                case ProV3DeviceClass.eDevType.eDT_MPRO7:
+                case ProV3DeviceClass.eDevType.eDT_xPRO800:
+                case ProV3DeviceClass.eDevType.eDT_xPRO800V:
+                case ProV3DeviceClass.eDevType.eDT_UMPRO4:
+                case ProV3DeviceClass.eDevType.eDT_UPRO:
                     sPassword = insideUnits.insideUnitsSettings.txtNewAdministratorPassword.Text;
                     break;
-                case ProV3DeviceClass.eDevType.Multigate:
+                case ProV3DeviceClass.eDevType.eDT_Multigate:
                     sPassword = multigate.multigateSettings.txtNewAdministratorPassword.Text;
                     break;
-                case ProV3DeviceClass.eDevType.Panel:
-                case ProV3DeviceClass.eDevType.PanelZS:
-                case ProV3DeviceClass.eDevType.PanelModulo:
+                case ProV3DeviceClass.eDevType.eDT_PanelPro6NP:
+                case ProV3DeviceClass.eDevType.eDT_PanelProZS:
+                case ProV3DeviceClass.eDevType.eDT_MODULO:
                     sPassword = panels.panelsettings.txtNewAdministratorPassword.Text;
                     break;
-                case ProV3DeviceClass.eDevType.IoMini:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     sPassword = modules.proIOSettings.txtNewAdministratorPassword.Text;
                     break;
-                case ProV3DeviceClass.eDevType.VideoSw2Mini:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     sPassword = modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text;
                     break;
             }
@@ -436,33 +435,33 @@ namespace PROv3Manager
                         {
                             switch ((ProV3DeviceClass.eDevType)((ProV3DeviceClass)_tempDevice).DevType)
                             {
-                                case ProV3DeviceClass.eDevType.ProV3xPro8:
-                                case ProV3DeviceClass.eDevType.ProV3xPro8d:
+                                case ProV3DeviceClass.eDevType.eDT_xPRO800:
+                                case ProV3DeviceClass.eDevType.eDT_xPRO800V:
                                     _res = communicator.WriteDevice((ProV3xPro800Class)_tempDevice, ref hwSender, ref hwChecker);
                                     break;
-                                case ProV3DeviceClass.eDevType.interAct:
+                                case ProV3DeviceClass.eDevType.eDT_MPRO7:
                                     _res = communicator.WriteDevice((ProV3Mpro7Class)_tempDevice, ref hwSender, ref hwChecker);
                                     break;
-                                case ProV3DeviceClass.eDevType.UMpro4_remake:
-                                case ProV3DeviceClass.eDevType.ProV3xPro8e:
+                                case ProV3DeviceClass.eDevType.eDT_UMPRO4:
+                                case ProV3DeviceClass.eDevType.eDT_UPRO:
                                     _res = communicator.WriteDevice((ProV3UMpro4Class)_tempDevice, ref hwSender, ref hwChecker);
                                     break;
-                                case ProV3DeviceClass.eDevType.Multigate:
+                                case ProV3DeviceClass.eDevType.eDT_Multigate:
                                     _res = communicator.WriteDevice((ProV3MultigateClass)_tempDevice, ref hwSender, ref hwChecker);
                                     break;
-                                case ProV3DeviceClass.eDevType.Panel:
+                                case ProV3DeviceClass.eDevType.eDT_PanelPro6NP:
                                     _res = communicator.WriteDevice((ProV3PanelClass)_tempDevice, ref hwSender, ref hwChecker);
                                     break;
-                                case ProV3DeviceClass.eDevType.PanelZS:
+                                case ProV3DeviceClass.eDevType.eDT_PanelProZS:
                                     _res = communicator.WriteDevice((ProV3PanelZSClass)_tempDevice, ref hwSender, ref hwChecker);
                                     break;
-                                case ProV3DeviceClass.eDevType.PanelModulo:
+                                case ProV3DeviceClass.eDevType.eDT_MODULO:
                                     _res = communicator.WriteDevice((ProV3ModuloClass)_tempDevice, ref hwSender, ref hwChecker);
                                     break;
-                                case ProV3DeviceClass.eDevType.VideoSw2Mini:
+                                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                                     _res = communicator.WriteDevice((ProV3VideoSw2Mini)_tempDevice, ref hwSender, ref hwChecker);
                                     break;
-                                case ProV3DeviceClass.eDevType.IoMini:
+                                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                                     _res = communicator.WriteDevice((ProV3IoMiniClass)_tempDevice, ref hwSender, ref hwChecker);
                                     break;
                             }
@@ -524,12 +523,12 @@ namespace PROv3Manager
         /// <returns>Returns <c>true</c> if read device is the same as PC device.</returns>
         public bool ReadDevice(object tempDevice)
         {
-            CommunicationClass.eCommExaminationStatus examinationResult = CommunicationClass.eCommExaminationStatus.comm_busy;
+            CommunicationClass.eCommExaminationStatus examinationResult = CommunicationClass.eCommExaminationStatus.eCommES_error;
             bool testRes = false;
             switch ((ProV3DeviceClass.eDevType)((ProV3DeviceClass)tempDevice).DevType)
             {
-                case ProV3DeviceClass.eDevType.ProV3xPro8:
-                case ProV3DeviceClass.eDevType.ProV3xPro8d:
+                case ProV3DeviceClass.eDevType.eDT_xPRO800:
+                case ProV3DeviceClass.eDevType.eDT_xPRO800V:
                     // The read target is built from the written device and adopts it, then
                     // ExamineProV3Device fills it from the hardware, and Compare checks it against
                     // what was written.
@@ -540,15 +539,15 @@ namespace PROv3Manager
                     testRes = readDev.Compare(tempDev);
                     break;
 
-                case ProV3DeviceClass.eDevType.interAct:
+                case ProV3DeviceClass.eDevType.eDT_MPRO7:
                     ProV3Mpro7Class tempDev7 = (ProV3Mpro7Class)tempDevice;
                     ProV3Mpro7Class readDev7 = new ProV3Mpro7Class(tempDev7);
                     readDev7.AdoptDevice(tempDev7);
                     examinationResult = communicator.ExamineProV3Device(ref hwSender, ref readDev7);
                     testRes = readDev7.Compare(tempDev7);
                     break;
-                case ProV3DeviceClass.eDevType.UMpro4_remake:
-                case ProV3DeviceClass.eDevType.ProV3xPro8e:
+                case ProV3DeviceClass.eDevType.eDT_UMPRO4:
+                case ProV3DeviceClass.eDevType.eDT_UPRO:
                     ProV3UMpro4Class tempDev45 = (ProV3UMpro4Class)tempDevice;
                     ProV3UMpro4Class readDev45 = new ProV3UMpro4Class(tempDev45);
                     readDev45.AdoptDevice(tempDev45);
@@ -556,7 +555,7 @@ namespace PROv3Manager
                     testRes = readDev45.Compare(tempDev45);
                     break;
 
-                case ProV3DeviceClass.eDevType.Multigate:
+                case ProV3DeviceClass.eDevType.eDT_Multigate:
                     ProV3MultigateClass tempDev13 = (ProV3MultigateClass)tempDevice;
                     ProV3MultigateClass readDev13 = new ProV3MultigateClass(tempDev13);
                     readDev13.AdoptDevice(tempDev13);
@@ -564,21 +563,21 @@ namespace PROv3Manager
                     testRes = readDev13.Compare(tempDev13);
                     break;
 
-                case ProV3DeviceClass.eDevType.Panel:
+                case ProV3DeviceClass.eDevType.eDT_PanelPro6NP:
                     ProV3PanelClass tempDevPan = (ProV3PanelClass)tempDevice;
                     ProV3PanelClass readDevPan = new ProV3PanelClass(tempDevPan);
                     readDevPan.AdoptDevice(tempDevPan);
                     examinationResult = communicator.ExamineProV3Device(ref hwSender, ref readDevPan);
                     testRes = readDevPan.Compare(tempDevPan);
                     break;
-                case ProV3DeviceClass.eDevType.PanelZS:
+                case ProV3DeviceClass.eDevType.eDT_PanelProZS:
                     ProV3PanelZSClass tempDevPanZS = (ProV3PanelZSClass)tempDevice;
                     ProV3PanelZSClass readDevPanZS = new ProV3PanelZSClass(tempDevPanZS);
                     readDevPanZS.AdoptDevice(tempDevPanZS);
                     examinationResult = communicator.ExamineProV3Device(ref hwSender, ref readDevPanZS);
                     testRes = readDevPanZS.Compare(tempDevPanZS);
                     break;
-                case ProV3DeviceClass.eDevType.PanelModulo:
+                case ProV3DeviceClass.eDevType.eDT_MODULO:
                     ProV3ModuloClass tempDevPanMod = (ProV3ModuloClass)tempDevice;
                     ProV3ModuloClass readDevPanMod = new ProV3ModuloClass(tempDevPanMod);
                     readDevPanMod.AdoptDevice(tempDevPanMod);
@@ -586,14 +585,14 @@ namespace PROv3Manager
                     testRes = readDevPanMod.Compare(tempDevPanMod);
                     break;
 
-                case ProV3DeviceClass.eDevType.VideoSw2Mini:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     ProV3VideoSw2Mini tempDevVideoMini = (ProV3VideoSw2Mini)tempDevice;
                     ProV3VideoSw2Mini readDevVideoMini = new ProV3VideoSw2Mini(tempDevVideoMini);
                     readDevVideoMini.AdoptDevice(tempDevVideoMini);
                     examinationResult = communicator.ExamineProV3Device(ref hwSender, ref readDevVideoMini);
                     testRes = readDevVideoMini.Compare(tempDevVideoMini);
                     break;
-                case ProV3DeviceClass.eDevType.IoMini:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     ProV3IoMiniClass tempDevIOMini = (ProV3IoMiniClass)tempDevice;
                     ProV3IoMiniClass readDevIOMini = new ProV3IoMiniClass(tempDevIOMini);
                     readDevIOMini.AdoptDevice(tempDevIOMini);
@@ -604,7 +603,7 @@ namespace PROv3Manager
             // A read-back comparison counts only when the examination reports comm_verified_ok.
             // The status starts as comm_busy, so a device type not listed in the switch returns
             // false.
-            if (examinationResult == CommunicationClass.eCommExaminationStatus.comm_verified_ok)
+            if (examinationResult == CommunicationClass.eCommExaminationStatus.eCommES_ok)
                 return testRes;
             else
                 return false;

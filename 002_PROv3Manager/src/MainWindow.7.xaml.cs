@@ -17,7 +17,6 @@ using Microsoft.Win32;
 using MahApps.Metro;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
-using MahApps.Metro.Controls.Dialogs.Controls;
 using MahApps.Metro.IconPacks;
 
 namespace PROv3Manager

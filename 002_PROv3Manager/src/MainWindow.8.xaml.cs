@@ -26,23 +26,23 @@ namespace PROv3Manager {
                     System.IO.TextWriter textWriter = new System.IO.StreamWriter(saveFileDialog.FileName);
                     AddDevice(devType, obj);
                     switch (devType) {
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevXpro800r:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_xPRO800:
                             // Only the first element of the entry list is written, so after
                             // AddDevice the list must hold this device's entry at index 0. First
                             // throws if the list is empty.
                             new System.Xml.Serialization.XmlSerializer(typeof(PROv3Libraries.XPro800Entry)).Serialize(textWriter, System.Linq.Enumerable.First<PROv3Libraries.XPro800Entry>(_xpro800Entrys));
                             break;
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevXpro800s:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_xPRO800V:
                             new System.Xml.Serialization.XmlSerializer(typeof(PROv3Libraries.XPro800Entry)).Serialize(textWriter, System.Linq.Enumerable.First<PROv3Libraries.XPro800Entry>(_xpro800Entrys));
                             break;
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevMonitor:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_MPRO7:
                             new System.Xml.Serialization.XmlSerializer(typeof(PROv3Libraries.MonitorEntry)).Serialize(textWriter, System.Linq.Enumerable.First<PROv3Libraries.MonitorEntry>(_monitorEntrys));
                             break;
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevPlus2:
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevApollo:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_UMPRO4:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_UPRO:
                             new System.Xml.Serialization.XmlSerializer(typeof(PROv3Libraries.umproEntry)).Serialize(textWriter, System.Linq.Enumerable.First<PROv3Libraries.umproEntry>(_umproEntrys));
                             break;
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevMultigate:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_Multigate:
                             new System.Xml.Serialization.XmlSerializer(typeof(PROv3Libraries.MultigateEntry)).Serialize(textWriter, System.Linq.Enumerable.First<PROv3Libraries.MultigateEntry>(_multigateEntrys));
                             break;
                     }
@@ -54,22 +54,22 @@ namespace PROv3Manager {
             }
             if (flag) {
                 switch (devType) {
-                    case PROv3Libraries.ProV3DeviceClass.eDevType.eDevXpro800r:
+                    case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_xPRO800:
                         // This is not awaited, so the method returns while the dialog is still
                         // open.
                         MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(this, (string)base.Resources["msgTitleXPRO800sSave"], (string)base.Resources["msgMessageXPRO800sSave"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, null);
                         return;
-                    case PROv3Libraries.ProV3DeviceClass.eDevType.eDevXpro800s:
+                    case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_xPRO800V:
                         MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(this, (string)base.Resources["msgTitleXPRO800VideosSave"], (string)base.Resources["msgMessageXPRO800VideosSave"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, null);
                         return;
-                    case PROv3Libraries.ProV3DeviceClass.eDevType.eDevMonitor:
+                    case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_MPRO7:
                         MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(this, (string)base.Resources["msgTitleMonitorsSave"], (string)base.Resources["msgMessageMonitorsSave"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, null);
                         return;
-                    case PROv3Libraries.ProV3DeviceClass.eDevType.eDevPlus2:
-                    case PROv3Libraries.ProV3DeviceClass.eDevType.eDevApollo:
+                    case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_UMPRO4:
+                    case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_UPRO:
                         MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(this, (string)base.Resources["msgTitleUMPROsSave"], (string)base.Resources["msgMessageUMPROsSave"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, null);
                         return;
-                    case PROv3Libraries.ProV3DeviceClass.eDevType.eDevMultigate:
+                    case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_Multigate:
                         MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(this, (string)base.Resources["msgTitleMultigatesSave"], (string)base.Resources["msgMessageMultigatesSave"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, null);
                         return;
                 }
@@ -92,8 +92,8 @@ namespace PROv3Manager {
                     PROv3Libraries.ProV3DeviceClass.eDevType devType = ((PROv3Libraries.ProV3DeviceClass)System.Linq.Enumerable.First<object>(devices)).DevType;
                     System.Xml.Serialization.XmlSerializer xmlSerializer;
                     switch (((PROv3Libraries.ProV3DeviceClass)System.Linq.Enumerable.First<object>(devices)).DevType) {
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevXpro800r:
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevXpro800s:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_xPRO800:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_xPRO800V:
                             xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(PROv3Libraries.XPro800Entry));
                             // The list is cleared before Deserialize runs. A file that fails to
                             // parse leaves the list empty, and a successful read leaves exactly
@@ -102,26 +102,26 @@ namespace PROv3Manager {
                             _xpro800Entrys.Add((PROv3Libraries.XPro800Entry)xmlSerializer.Deserialize(textReader));
                             // Both XPRO800 variants are read as XPro800Entry and registered as
                             // eDevXpro800r, whatever the first device's type.
-                            DevicesAdd(PROv3Libraries.ProV3DeviceClass.eDevType.eDevXpro800r);
+                            DevicesAdd(PROv3Libraries.ProV3DeviceClass.eDevType.eDT_xPRO800);
                             break;
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevMonitor:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_MPRO7:
                             xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(PROv3Libraries.MonitorEntry));
                             _monitorEntrys.Clear();
                             _monitorEntrys.Add((PROv3Libraries.MonitorEntry)xmlSerializer.Deserialize(textReader));
-                            DevicesAdd(PROv3Libraries.ProV3DeviceClass.eDevType.eDevMonitor);
+                            DevicesAdd(PROv3Libraries.ProV3DeviceClass.eDevType.eDT_MPRO7);
                             break;
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevPlus2:
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevApollo:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_UMPRO4:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_UPRO:
                             xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(PROv3Libraries.umproEntry));
                             _umproEntrys.Clear();
                             _umproEntrys.Add((PROv3Libraries.umproEntry)xmlSerializer.Deserialize(textReader));
                             DevicesAdd(devType);
                             break;
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevMultigate:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_Multigate:
                             xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(PROv3Libraries.MultigateEntry));
                             _multigateEntrys.Clear();
                             _multigateEntrys.Add((PROv3Libraries.MultigateEntry)xmlSerializer.Deserialize(textReader));
-                            DevicesAdd(PROv3Libraries.ProV3DeviceClass.eDevType.eDevMultigate);
+                            DevicesAdd(PROv3Libraries.ProV3DeviceClass.eDevType.eDT_Multigate);
                             break;
                     }
                     textReader.Close();
@@ -134,17 +134,17 @@ namespace PROv3Manager {
                     };
                     // eDevMultigate has no case here, so a Multigate file loads without a notice.
                     switch (devType) {
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevXpro800r:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_xPRO800:
                             await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(parentWindow, (string)base.Resources["msgTitleXPRO800sLoad"], (string)base.Resources["msgMessageXPRO800sLoad"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, settings);
                             break;
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevXpro800s:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_xPRO800V:
                             await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(parentWindow, (string)base.Resources["msgTitleXPRO800VideosLoad"], (string)base.Resources["msgMessageXPRO800VideosLoad"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, settings);
                             break;
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevMonitor:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_MPRO7:
                             await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(parentWindow, (string)base.Resources["msgTitleMonitorsLoad"], (string)base.Resources["msgMessageMonitorsLoad"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, settings);
                             break;
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevPlus2:
-                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDevApollo:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_UMPRO4:
+                        case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_UPRO:
                             await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(parentWindow, (string)base.Resources["msgTitleUMPROsLoad"], (string)base.Resources["msgMessageUMPROsLoad"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, settings);
                             break;
                     }
@@ -249,7 +249,7 @@ namespace PROv3Manager {
                 foreach (object obj in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<object>(modules.videoSW2MiniSettings.dgdVideoSW2Mini.SelectedItems))) {
                     Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
                     PROv3Libraries.ProV3DeviceClass proV3DeviceClass = new PROv3Libraries.ProV3DeviceClass();
-                    proV3DeviceClass.DevType = PROv3Libraries.ProV3DeviceClass.eDevType.eDevVideoSw2Mini;
+                    proV3DeviceClass.DevType = PROv3Libraries.ProV3DeviceClass.eDevType.eDT_VideoSW2Mini;
                     // The name part comes from a blank ProV3DeviceClass given the VideoSw2Mini
                     // type, not from the selected unit. Unlike the other saves, '/' is not
                     // replaced here.
@@ -401,7 +401,7 @@ namespace PROv3Manager {
                 foreach (object obj in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<object>(modules.proIOSettings.dgdProIOs.SelectedItems))) {
                     Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
                     PROv3Libraries.ProV3DeviceClass proV3DeviceClass = new PROv3Libraries.ProV3DeviceClass();
-                    proV3DeviceClass.DevType = PROv3Libraries.ProV3DeviceClass.eDevType.eDevIO8x8;
+                    proV3DeviceClass.DevType = PROv3Libraries.ProV3DeviceClass.eDevType.eDT_PRO_IO60;
                     // The name part comes from a blank ProV3DeviceClass typed eDevIO8x8, not from
                     // the selected unit, so only the MAC part tells the files apart.
                     saveFileDialog.FileName = proV3DeviceClass.DevName.Replace('/', '_') + "_" + ((PROv3Libraries.ProV3DeviceClass)obj).MacString.Replace(":", "");

@@ -251,19 +251,19 @@ namespace PROv3Manager
                     if (result == true)
                     {
                         TextWriter textWriter = new StreamWriter(dlg.FileName);
-                        if (temp1.DevType == ProV3DeviceClass.eDevType.ProV3_Panel)
+                        if (temp1.DevType == ProV3DeviceClass.eDevType.eDT_PanelPro6NP)
                         {
                             var panel = new PanelEntry((ProV3PanelClass)temp);
                             XmlSerializer serializer = new XmlSerializer(typeof(PanelEntry));
                             serializer.Serialize(textWriter, panel);
                         }
-                        else if (temp1.DevType == ProV3DeviceClass.eDevType.ZS_Panel)
+                        else if (temp1.DevType == ProV3DeviceClass.eDevType.eDT_PanelProZS)
                         {
                             var panel = new PanelZSEntry((ProV3PanelZSClass)temp);
                             XmlSerializer serializer = new XmlSerializer(typeof(PanelZSEntry));
                             serializer.Serialize(textWriter, panel);
                         }
-                        else if (temp1.DevType == ProV3DeviceClass.eDevType.PROv3_ModuloKeyboard)
+                        else if (temp1.DevType == ProV3DeviceClass.eDevType.eDT_MODULO)
                         {
                             var panel = new ModuloEntry((ProV3ModuloClass)temp);
                             XmlSerializer serializer = new XmlSerializer(typeof(ModuloEntry));
@@ -340,7 +340,7 @@ namespace PROv3Manager
                                 // the file's contents. A file saved from another device type
                                 // throws in Deserialize and shows the load-error message. A null
                                 // selection also throws inside this try and ends the same way.
-                                if (nowItem.DevType == ProV3DeviceClass.eDevType.ProV3_Panel)
+                                if (nowItem.DevType == ProV3DeviceClass.eDevType.eDT_PanelPro6NP)
                                 {
                                     XmlSerializer deserializer = new XmlSerializer(typeof(PanelEntry));
                                     // The list is cleared so it holds exactly the entry just read.
@@ -352,7 +352,7 @@ namespace PROv3Manager
                                     GetPanelInterface(panelDevice);
 
                                 }
-                                else if (nowItem.DevType == ProV3DeviceClass.eDevType.ZS_Panel)
+                                else if (nowItem.DevType == ProV3DeviceClass.eDevType.eDT_PanelProZS)
                                 {
                                     XmlSerializer deserializer = new XmlSerializer(typeof(PanelZSEntry));
                                     _panelZSEntrys.Clear();
@@ -362,7 +362,7 @@ namespace PROv3Manager
                                     panelDevice = _panelZSToEdit;
                                     GetPanelInterface(panelDevice);
                                 }
-                                else if (nowItem.DevType == ProV3DeviceClass.eDevType.PROv3_ModuloKeyboard)
+                                else if (nowItem.DevType == ProV3DeviceClass.eDevType.eDT_MODULO)
                                 {
                                     XmlSerializer deserializer = new XmlSerializer(typeof(ModuloEntry));
                                     _moduloEntrys.Clear();
@@ -392,15 +392,15 @@ namespace PROv3Manager
                             panels.panelkeyboard.DataContext = panelDevice;
                             panels.panelAdministration.DataContext = panelDevice;
 
-                            if (((ProV3PanelClass)panelDevice).ElockType == ProV3PanelClass.eLockType.ElectroLock)
+                            if (((ProV3PanelClass)panelDevice).ElockType == ProV3PanelClass.eLockType.lt_electroLock)
                             {
                                 panels.panelsettings.optOutputTypeElectrolock.IsChecked = true;
                             }
-                            else if (ProV3PanelClass.eLockType.Relay == ((ProV3PanelClass)panelDevice).ElockType)
+                            else if (ProV3PanelClass.eLockType.lt_relay == ((ProV3PanelClass)panelDevice).ElockType)
                             {
                                 panels.panelsettings.optOutputTypeRelay.IsChecked = true;
                             }
-                            else if (ProV3PanelClass.eLockType.Reverse == ((ProV3PanelClass)panelDevice).ElockType)
+                            else if (ProV3PanelClass.eLockType.lt_reversed == ((ProV3PanelClass)panelDevice).ElockType)
                             {
                                 panels.panelsettings.optOutputTypeReverse.IsChecked = true;
                             }
@@ -510,15 +510,15 @@ namespace PROv3Manager
                 panels.panelAdministration.DataContext = _panelToEdit;
 
 
-                if (_panelToEdit.ElockType == ProV3PanelClass.eLockType.ElectroLock)
+                if (_panelToEdit.ElockType == ProV3PanelClass.eLockType.lt_electroLock)
                 {
                     panels.panelsettings.optOutputTypeElectrolock.IsChecked = true;
                 }
-                else if (ProV3PanelClass.eLockType.Relay == _panelToEdit.ElockType)
+                else if (ProV3PanelClass.eLockType.lt_relay == _panelToEdit.ElockType)
                 {
                    panels.panelsettings.optOutputTypeRelay.IsChecked = true;
                 }
-                else if (ProV3PanelClass.eLockType.Reverse == _panelToEdit.ElockType)
+                else if (ProV3PanelClass.eLockType.lt_reversed == _panelToEdit.ElockType)
                 {
                     panels.panelsettings.optOutputTypeReverse.IsChecked = true;
                 }
@@ -696,36 +696,36 @@ namespace PROv3Manager
         {
             switch (devType)
             {
-                case ProV3DeviceClass.eDevType.ProV3_Master:
+                case ProV3DeviceClass.eDevType.eDT_Transceiver:
                     break;
-                case ProV3DeviceClass.eDevType.ProV3_Mini8:
+                case ProV3DeviceClass.eDevType.eDT_NotDeclared:
                     break;
-                case ProV3DeviceClass.eDevType.ProV3_Mpro7:
+                case ProV3DeviceClass.eDevType.eDT_MPRO7:
                     AddMonitor((ProV3Mpro7Class)device);
                     break;
-                case ProV3DeviceClass.eDevType.ProV3_MiniIO:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     break;
-                case ProV3DeviceClass.eDevType.ProV3_Panel:
+                case ProV3DeviceClass.eDevType.eDT_PanelPro6NP:
                     break;
                 // UMPRO and UMPRO2 share one entry builder.
-                case ProV3DeviceClass.eDevType.PROv3_UMPRO:
-                case ProV3DeviceClass.eDevType.PROv3_UMPRO2:
+                case ProV3DeviceClass.eDevType.eDT_UMPRO4:
+                case ProV3DeviceClass.eDevType.eDT_UPRO:
                     AddUMPRO((ProV3UMpro4Class)device);
                     break;
                 // The TCP and UDP variants of xP800 are stored the same way.
-                case ProV3DeviceClass.eDevType.xP800_TCP:
+                case ProV3DeviceClass.eDevType.eDT_xPRO800:
                     AddXPro800((ProV3xPro800Class)device);
                     break;
-                case ProV3DeviceClass.eDevType.xP800_UDP:
+                case ProV3DeviceClass.eDevType.eDT_xPRO800V:
                     AddXPro800((ProV3xPro800Class)device);
                     break;
-                case ProV3DeviceClass.eDevType.ZS_Panel:
+                case ProV3DeviceClass.eDevType.eDT_PanelProZS:
                     break;
-                case ProV3DeviceClass.eDevType.ZS_VideoSW2:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     break;
-                case ProV3DeviceClass.eDevType.ZS_Local_Panel:
+                case ProV3DeviceClass.eDevType.eDT_PrzystawkaIP:
                     break;
-                case ProV3DeviceClass.eDevType.PROv3_Multigate16:
+                case ProV3DeviceClass.eDevType.eDT_Multigate:
                     AddMultigate((ProV3MultigateClass)device);
                     break;
                 default:

@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using System.Windows.Controls;
 using PROv3Libraries;
 using MahApps.Metro.Controls.Dialogs;
-using PRO_3_Manager.flash_programmer;
 
 // https://stackoverflow.com/questions/30556113/view-standard-mouse-cursor
 
@@ -106,22 +105,22 @@ namespace PROv3Manager
     {
       switch(devType)
       {
-        case ProV3DeviceClass.eDevType.X_Pro_800:
-        case ProV3DeviceClass.eDevType.X_Pro_800_Private:
+        case ProV3DeviceClass.eDevType.eDT_xPRO800:
+        case ProV3DeviceClass.eDevType.eDT_xPRO800V:
           // Cast throws InvalidCastException if a selected row is not of the expected class.
           List<ProV3xPro800Class> deviceXPro = insideUnits.dgdInsideUnits.SelectedItems.Cast<ProV3xPro800Class>().ToList();
           XPro800Add(deviceXPro);
           break;
-        case ProV3DeviceClass.eDevType.M_Pro_7:
+        case ProV3DeviceClass.eDevType.eDT_MPRO7:
           List<ProV3Mpro7Class> deviceMPro = insideUnits.dgdInsideUnits.SelectedItems.Cast<ProV3Mpro7Class>().ToList();
           MonitorAdd(deviceMPro);
           break;
-        case ProV3DeviceClass.eDevType.UM_Pro_4_RFID:
-        case ProV3DeviceClass.eDevType.UM_Pro_4_Keypad:
+        case ProV3DeviceClass.eDevType.eDT_UMPRO4:
+        case ProV3DeviceClass.eDevType.eDT_UPRO:
           List<ProV3UMpro4Class> deviceUMpro = insideUnits.dgdInsideUnits.SelectedItems.Cast<ProV3UMpro4Class>().ToList();
           UMPROAdd(devType, deviceUMpro);
           break;
-        case ProV3DeviceClass.eDevType.Multigate:
+        case ProV3DeviceClass.eDevType.eDT_Multigate:
           List<ProV3MultigateClass> deviceMultigate = multigate.dgdDevices.SelectedItems.Cast<ProV3MultigateClass>().ToList();
           MultigateAdd(deviceMultigate);
           // Load settings from first selected device
@@ -137,15 +136,15 @@ namespace PROv3Manager
 
       switch(devType)
       {
-        case ProV3DeviceClass.eDevType.X_Pro_800:
-        case ProV3DeviceClass.eDevType.X_Pro_800_Private:
+        case ProV3DeviceClass.eDevType.eDT_xPRO800:
+        case ProV3DeviceClass.eDevType.eDT_xPRO800V:
           insideUnits.dgdInsideUnits.ItemsSource = _xpro800List;
           break;
-        case ProV3DeviceClass.eDevType.M_Pro_7:
+        case ProV3DeviceClass.eDevType.eDT_MPRO7:
           insideUnits.dgdInsideUnits.ItemsSource = _monitorList;
           break;
-        case ProV3DeviceClass.eDevType.UM_Pro_4_RFID:
-        case ProV3DeviceClass.eDevType.UM_Pro_4_Keypad:
+        case ProV3DeviceClass.eDevType.eDT_UMPRO4:
+        case ProV3DeviceClass.eDevType.eDT_UPRO:
           // Only units of the requested type are shown, so RFID and keypad units are never mixed
           // in the grid. The grid gets a new list, not _umproList itself.
           List<ProV3UMpro4Class> umproFilteredList = new List<ProV3UMpro4Class>();
@@ -543,7 +542,7 @@ namespace PROv3Manager
       {
         _lastProUsbStatus = hwChecker.GetProUsbStatus;
         // If was changet then set tunnel to PROUSB
-        hwSender.Transciver = HardwareCommunicator.HardwareCommunicatorClass.eSelvedexDev.PRO_USB;
+        hwSender.Transciver = HardwareCommunicator.HardwareCommunicatorClass.eSelvedexDev.eAD_ProUsb;
         UpdateComunicationTabstrip();
       }
       // When CDN USB was changed
@@ -551,7 +550,7 @@ namespace PROv3Manager
       {
         _lastCdnUsbStatus = hwChecker.GetCdnUsbStatus;
         // If was changet then set tunnel to CDN USB
-        hwSender.Transciver = HardwareCommunicator.HardwareCommunicatorClass.eSelvedexDev.CDN_USB;
+        hwSender.Transciver = HardwareCommunicator.HardwareCommunicatorClass.eSelvedexDev.eAD_CdnUsb;
         UpdateComunicationTabstrip();
       }    
       // When PRO USB ST was changed
@@ -560,7 +559,7 @@ namespace PROv3Manager
         _lastProUsbSTStatus = hwChecker.GetProUsbSTStatus;
 
         // If was changet then set tunnel to PROUSB ST
-        hwSender.Transciver = HardwareCommunicator.HardwareCommunicatorClass.eSelvedexDev.PROUSB_ST;
+        hwSender.Transciver = HardwareCommunicator.HardwareCommunicatorClass.eSelvedexDev.eAD_ProUsbST;
 
         // Get Firmware version from device
         proUsbStFrimwareVersion = communicator.GetProUsbSTFirmwareVersion(ref hwSender);
@@ -669,7 +668,7 @@ namespace PROv3Manager
 
         try
         {
-          if (communicator.TimerExamine(ref hwSender, dev) == PROv3Libraries.CommunicationClass.eCommExaminationStatus.OK)
+          if (communicator.TimerExamine(ref hwSender, dev) == PROv3Libraries.CommunicationClass.eCommExaminationStatus.eCommES_ok)
           {
             // Only an OK result clears the flag. On any other status or an exception, the device
             // is examined again on the next tick.

@@ -29,6 +29,13 @@ namespace PROv3Manager
 	public partial class MainWindow : MahApps.Metro.Controls.MetroWindow
 	{
 		#region Variables and measurements
+		public enum eUpdateStatus
+		{
+			updated = 0,
+			needUpdate = 1,
+			errorUpdating = 2
+		}
+
 		private string proUsbStFrimwareVersion = "";
 
 		// plik modułu sprzętowego
@@ -614,9 +621,9 @@ namespace PROv3Manager
 		{
 
 			//różne stałe dla danego typu urządzenia (odczytywane z klasy ProV3DeviceClass)
-			string path = ProV3DeviceClass.GetLinkPath(ProV3DeviceClass.eDevType.devProUSBST);
-			string filename = ProV3DeviceClass.GetFileName(ProV3DeviceClass.eDevType.devProUSBST);
-			string devName = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.devProUSBST);
+			string path = ProV3DeviceClass.GetLinkPath(ProV3DeviceClass.eDevType.eDT_PRO_USB);
+			string filename = ProV3DeviceClass.GetFileName(ProV3DeviceClass.eDevType.eDT_PRO_USB);
+			string devName = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eDT_PRO_USB);
 			string extension = ".xml";
 
 

@@ -31,7 +31,7 @@ namespace PROv3Manager
         {
             InitializeComponent();
 
-            eDevType = ProV3DeviceClass.eDevType.PROv3_VideoSW2Mini;
+            eDevType = ProV3DeviceClass.eDevType.eDT_VideoSW2Mini;
             cntDeviceContent.Content = proIOSettings;
         }
 
@@ -63,7 +63,7 @@ namespace PROv3Manager
             switch (devType)
             {
                 //Video SW 2 MINI
-                case ProV3DeviceClass.eDevType.PROv3_VideoSW2Mini:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     cntDeviceContent.Content = videoSW2MiniSettings;
                     try
                     {
@@ -89,7 +89,7 @@ namespace PROv3Manager
                     break;
 
                 //IO 60
-                case ProV3DeviceClass.eDevType.PROv3_IO60:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     cntDeviceContent.Content = proIOSettings;
                     try
                     {
@@ -123,7 +123,7 @@ namespace PROv3Manager
             switch (eDevType)
             {
                 //VideoSW 2 Mini
-                case ProV3DeviceClass.eDevType.PROv3_VideoSW2Mini:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     // The null check below means a read that returns nothing leaves the view and
                     // the grid unchanged.
                     var device_sw2 = (ProV3VideoSw2Mini)videoSW2MiniSettings.dgdVideoSW2Mini.SelectedItem;
@@ -143,7 +143,7 @@ namespace PROv3Manager
                     break;
 
                 //IO 60
-                case ProV3DeviceClass.eDevType.PROv3_IO60:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     var device_io = (ProV3IoMiniClass)proIOSettings.dgdProIOs.SelectedItem;
                     device_io = mainWindow.setProIOSettings(device_io);
                     if (device_io != null)
@@ -166,7 +166,7 @@ namespace PROv3Manager
             switch (eDevType)
             {
                 //VideoSW 2 Mini
-                case ProV3DeviceClass.eDevType.PROv3_VideoSW2Mini:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     try
                     {
                         mainWindow.SelectAndReadDevice(videoSW2MiniSettings.dgdVideoSW2Mini.Items.Count);
@@ -178,7 +178,7 @@ namespace PROv3Manager
                     break;
 
                 //IO 60
-                case ProV3DeviceClass.eDevType.PROv3_IO60:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     try
                     {
                         mainWindow.SelectAndReadDevice(proIOSettings.dgdProIOs.Items.Count);
@@ -200,7 +200,7 @@ namespace PROv3Manager
             switch (eDevType)
             {
                 //VideoSW 2 MIni
-                case ProV3DeviceClass.eDevType.PROv3_VideoSW2Mini:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     // The selection is copied to a list, so later selection changes do not alter
                     // what is being programmed.
                     List<object> sw2SelectedDevices = videoSW2MiniSettings.dgdVideoSW2Mini.SelectedItems.Cast<object>().ToList();
@@ -220,7 +220,7 @@ namespace PROv3Manager
                     break;
 
                 //IO 60
-                case ProV3DeviceClass.eDevType.PROv3_IO60:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     List<object> ioSelectedDevices = proIOSettings.dgdProIOs.SelectedItems.Cast<object>().ToList();
                     if (!proIOSettings.selectedMore)
                     {
@@ -244,10 +244,10 @@ namespace PROv3Manager
 
             switch (eDevType)
             {
-                case ProV3DeviceClass.eDevType.PROv3_VideoSW2Mini:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     mainWindow.dialogProgramVideoSW2(true);
                     break;
-                case ProV3DeviceClass.eDevType.PROv3_IO60:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     mainWindow.dialogProgramProIOs(true);
                     break;
                 default:
@@ -265,13 +265,13 @@ namespace PROv3Manager
             switch (eDevType)
             {
                 //VideoSW 2 Mini
-                case ProV3DeviceClass.eDevType.PROv3_VideoSW2Mini:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     mainWindow.LoadVideoSW2FromFile();
                     videoSW2MiniSettings.dgdVideoSW2Mini.Items.Refresh();
                     break;
 
                 //IO 60
-                case ProV3DeviceClass.eDevType.PROv3_IO60:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     mainWindow.LoadIO60sFromFile();
                     proIOSettings.dgdProIOs.Items.Refresh();
                     break;
@@ -286,11 +286,11 @@ namespace PROv3Manager
 
             switch (eDevType)
             {
-                case ProV3DeviceClass.eDevType.PROv3_VideoSW2Mini:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     mainWindow.SaveVideoSW2ToFile();
                     break;
 
-                case ProV3DeviceClass.eDevType.PROv3_IO60:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     mainWindow.SaveIO60sToFile();
                     break;
                 default:
@@ -307,13 +307,13 @@ namespace PROv3Manager
             switch (eDevType)
             {
                 //VideoSW 2 Mini
-                case ProV3DeviceClass.eDevType.PROv3_VideoSW2Mini:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     GDrive timerWindow = new GDrive(GDrive.eWindow.VideoSW2, true);
                     timerWindow.Show();
                     break;
 
                 //IO 60
-                case ProV3DeviceClass.eDevType.PROv3_IO60:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     GDrive timerWindow_2 = new GDrive(GDrive.eWindow.IO_60, true);
                     timerWindow_2.Show();
                     break;
@@ -325,13 +325,13 @@ namespace PROv3Manager
             switch (eDevType)
             {
                 //VideoSW 2 Mini
-                case ProV3DeviceClass.eDevType.PROv3_VideoSW2Mini:
+                case ProV3DeviceClass.eDevType.eDT_VideoSW2Mini:
                     GDrive timerWindow = new GDrive(GDrive.eWindow.VideoSW2, false);
                     timerWindow.Show();
                     break;
 
                 //IO 60
-                case ProV3DeviceClass.eDevType.PROv3_IO60:
+                case ProV3DeviceClass.eDevType.eDT_PRO_IO60:
                     GDrive timerWindow_2 = new GDrive(GDrive.eWindow.IO_60, false);
                     timerWindow_2.Show();
                     break;

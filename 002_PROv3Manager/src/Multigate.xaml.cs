@@ -113,7 +113,7 @@ namespace PROv3Manager
             List<object> devicesList = dgdDevices.Items.Cast<object>().ToList();
             var mainWindow = (MainWindow)Window.GetWindow(this);
 
-            mainWindow.SaveDevicesToFile(ProV3DeviceClass.eDevType.PROv3_Multigate, devicesList);
+            mainWindow.SaveDevicesToFile(ProV3DeviceClass.eDevType.eDT_Multigate, devicesList);
         }
 
         private void btnGDrive_Click(object sender, RoutedEventArgs e)

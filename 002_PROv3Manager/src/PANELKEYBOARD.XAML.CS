@@ -29,7 +29,7 @@ namespace PROv3Manager
         {
             switch (devType)
             {
-                case ProV3DeviceClass.eDevType.PRO_3:
+                case ProV3DeviceClass.eDevType.eDT_PanelPro6NP:
                     {
                         this.Dispatcher.Invoke(new Action(() =>
                         {
@@ -38,7 +38,7 @@ namespace PROv3Manager
                         })); 
                     }
                     break;
-                case ProV3DeviceClass.eDevType.PRO_CODE:
+                case ProV3DeviceClass.eDevType.eDT_PanelProZS:
                     {
                         this.Dispatcher.Invoke(new Action(() =>
                             {

@@ -35,7 +35,7 @@ namespace PROv3Manager
             ToggleOtherPanelSettings(!toggledOtherPanelSettings);
             // This is the default layout until a device is chosen. setPanelInterface swallows any
             // failure to reach the main window.
-            setPanelInterface(PROv3Libraries.ProV3DeviceClass.eDevType.FAMILIO_PRO_6NpV3);
+            setPanelInterface(PROv3Libraries.ProV3DeviceClass.eDevType.eDT_PanelPro6NP);
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace PROv3Manager
         {
             switch (devType)
             {
-                case PROv3Libraries.ProV3DeviceClass.eDevType.FAMILIO_PRO_6NpV3:
+                case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_PanelPro6NP:
                     wpLockCodeChange.Visibility = Visibility.Collapsed;
                     wpVoiceCommandsEnable.Visibility = Visibility.Collapsed;
                     wpExternalPowerEnable.Visibility = Visibility.Collapsed;
@@ -78,7 +78,7 @@ namespace PROv3Manager
                     btnNameList.Visibility = Visibility.Hidden;
                     btnSetNameListTest.Visibility = Visibility.Hidden;
                     break;
-                case PROv3Libraries.ProV3DeviceClass.eDevType.COMO_PRO_CODE:
+                case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_PanelProZS:
                     wpLockCodeChange.Visibility = Visibility.Visible;
                     wpVoiceCommandsEnable.Visibility = Visibility.Collapsed;
                     wpExternalPowerEnable.Visibility = Visibility.Collapsed;
@@ -87,7 +87,7 @@ namespace PROv3Manager
                     btnNameList.Visibility = Visibility.Hidden;
                     btnSetNameListTest.Visibility = Visibility.Hidden;
                     break;
-                case PROv3Libraries.ProV3DeviceClass.eDevType.DEV_CALLER_UNIT:
+                case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_MODULO:
                     wpLockCodeChange.Visibility = Visibility.Collapsed;
                     wpVoiceCommandsEnable.Visibility = Visibility.Visible;
                     wpExternalPowerEnable.Visibility = Visibility.Visible;
@@ -139,15 +139,15 @@ namespace PROv3Manager
             {
                 if (radSender.Name == "optOutputTypeElectrolock")
                 {
-                    w.SetElectrolockType(PROv3Libraries.ProV3PanelClass.eLockType.Electrolock);
+                    w.SetElectrolockType(PROv3Libraries.ProV3PanelClass.eLockType.lt_electroLock);
                 }
                 else if (radSender.Name == "optOutputTypeReverse")
                 {
-                    w.SetElectrolockType(PROv3Libraries.ProV3PanelClass.eLockType.Reverse);
+                    w.SetElectrolockType(PROv3Libraries.ProV3PanelClass.eLockType.lt_reversed);
                 }
                 else
                 {
-                    w.SetElectrolockType(PROv3Libraries.ProV3PanelClass.eLockType.Relay);
+                    w.SetElectrolockType(PROv3Libraries.ProV3PanelClass.eLockType.lt_relay);
                 }
             }
         }

@@ -66,7 +66,7 @@ namespace PROv3Manager
 
             content = choosenContent.settings;
 
-            devType = ProV3DeviceClass.eDevType.ePanel;
+            devType = ProV3DeviceClass.eDevType.eDT_PanelPro6NP;
         }
 
         #region PANEL MENU
@@ -254,7 +254,7 @@ namespace PROv3Manager
 
                     switch (((ProV3DeviceClass)obj).DevType)
                     {
-                        case ProV3DeviceClass.eDevType.ePanel:
+                        case ProV3DeviceClass.eDevType.eDT_PanelPro6NP:
 
                             ProV3PanelClass tempPanel = win.readedPanelList.Find(x => x.MAC == castedDevice.MAC);
 
@@ -279,7 +279,7 @@ namespace PROv3Manager
 
                             break;
 
-                        case ProV3DeviceClass.eDevType.ePanelZS:
+                        case ProV3DeviceClass.eDevType.eDT_PanelProZS:
 
                             ProV3PanelZSClass tempPanelZS = win.readedPanelZSList.Find(x => x.MAC == castedDevice.MAC);
 
@@ -300,7 +300,7 @@ namespace PROv3Manager
 
                             break;
 
-                        case ProV3DeviceClass.eDevType.eModulo:
+                        case ProV3DeviceClass.eDevType.eDT_MODULO:
 
                             ProV3ModuloClass tempModulo = win.readedModuloList.Find(x => x.MAC == castedDevice.MAC);
 

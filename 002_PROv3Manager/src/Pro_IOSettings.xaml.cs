@@ -43,12 +43,12 @@ namespace PROv3Manager
 
     public void setModeOutputStable(ModeOutputStable type)
     {
-      if (type == ModeOutputStable.BISTABLE)
+      if (type == ModeOutputStable.Bistable)
       {
         rbOutputBistable.IsChecked = true;
         bistable = true;
       }
-      else if (type == ModeOutputStable.MONOSTABLE)
+      else if (type == ModeOutputStable.Monostable)
       {
         rbOutputMonostable.IsChecked = true;
         bistable = false;
@@ -60,7 +60,7 @@ namespace PROv3Manager
       // With eLock set, every mode except CDNU selects the Elock button.
       if (eLock == true)
       {
-        if (type == ModeOutputMode.CDNU)
+        if (type == ModeOutputMode.OutputOnly)
         {
           rbOutputModeCDNUElock.IsChecked = true;
           modeIO = false;
@@ -74,12 +74,12 @@ namespace PROv3Manager
       else
       {
         // Without eLock, values other than IO and CDNU leave the buttons and modeIO unchanged.
-        if (type == ModeOutputMode.IO)
+        if (type == ModeOutputMode.InputOutput)
         {
           rbOutputModeIO.IsChecked = true;
           modeIO = true;
         }
-        else if (type == ModeOutputMode.CDNU)
+        else if (type == ModeOutputMode.OutputOnly)
         {
           rbOutputModeCDNU.IsChecked = true;
           modeIO = false;
@@ -89,11 +89,11 @@ namespace PROv3Manager
 
     public void seteLock(ModeOutputWithElock type)
     {
-      if (type == ModeOutputWithElock.WITH_ELOCK)
+      if (type == ModeOutputWithElock.Enabled)
       {
         eLock = true;
       }
-      else if (type == ModeOutputWithElock.WOUT_ELOCK)
+      else if (type == ModeOutputWithElock.Disabled)
       {
         eLock = false;
       }
@@ -101,13 +101,13 @@ namespace PROv3Manager
 
     public void setModeConfigFromDpsw(ModeConfigFromDpsw config)
     {
-      if (config == ModeConfigFromDpsw.DPSW)
+      if (config == ModeConfigFromDpsw.Dipswitch)
       {
         // The toggle is inverted: off means dip-switch configuration, on means none.
         tsConfigDipswitch.IsOn = false;
         dipswitch = true;
       }
-      else if (config == ModeConfigFromDpsw.NONE)
+      else if (config == ModeConfigFromDpsw.Memory)
       {
         tsConfigDipswitch.IsOn = true;
         dipswitch = false;

@@ -84,16 +84,16 @@ namespace PROv3Manager
             string devLabel = "";
             switch (dev.DevType)
             {
-                case ProV3DeviceClass.eDevType.FAMILIO_PRO_6NpV3:
+                case ProV3DeviceClass.eDevType.eDT_PanelPro6NP:
                     devLabel = "lblDevLabelFamilioPro6NpV3";
                     break;
-                case ProV3DeviceClass.eDevType.COMO_PRO_CODE:
+                case ProV3DeviceClass.eDevType.eDT_PanelProZS:
                     devLabel = "lblDevLabelComoProCode";
                     break;
-                case ProV3DeviceClass.eDevType.none:
+                case ProV3DeviceClass.eDevType.eDT_NotDeclared:
                     devLabel = "lblDevLabelNone";
                     break;
-                case ProV3DeviceClass.eDevType.MPRO_7:
+                case ProV3DeviceClass.eDevType.eDT_MPRO7:
                     devLabel = "lblDevLabelMPRO7";
                     break;
 

@@ -79,12 +79,12 @@ namespace PROv3Manager
         {
             // The mapping is inverted: Addresses sets the switch off and dipswitch true. Any other
             // mode changes neither, so the previous state stays.
-            if (config == ProV3VideoSw2Mini.ModeConfigFromDpsw.Addresses)
+            if (config == ProV3VideoSw2Mini.ModeConfigFromDpsw.Dipswitch)
             {
                 tsConfigDipswitch.IsOn = false;
                 dipswitch = true;
             }
-            if (config == ProV3VideoSw2Mini.ModeConfigFromDpsw.FixedAudioDelay)
+            if (config == ProV3VideoSw2Mini.ModeConfigFromDpsw.Memory)
             {
                 tsConfigDipswitch.IsOn = true;
                 dipswitch = false;

@@ -197,7 +197,7 @@ namespace PROv3Libraries {
                 }
                 senderList.Add(crc);
                 
-                if (hardware.GetConnectedUsbDevices != HardwareCommunicatorClass.eCheckerAnswer.CheckerAnswer_ProUsbST)
+                if (hardware.GetConnectedUsbDevices != HardwareCommunicatorClass.eCheckerAnswer.eCA_ProUsbST)
                 {
                     hardware.Send(ref senderList);
                 }
@@ -234,7 +234,7 @@ namespace PROv3Libraries {
             // DirectReadParams (0x55) go to the module itself. Every other order is wrapped in a
             // SendOrderThroughTunnel frame. Index 2 holds the order now that the length byte is in
             // place.
-            if (hardware.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.CheckerAnswer_ProUsbST)
+            if (hardware.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.eCA_ProUsbST)
             {
                 if ((senderList.ElementAt(2) == 0x50) ||
                     (senderList.ElementAt(2) == 0x06) ||
@@ -252,11 +252,11 @@ namespace PROv3Libraries {
             else
             {
                 hardware.Send(ref senderList);
-                if (hardware.Transciver != HardwareCommunicatorClass.eSelvedexDev.eTransSotMacOnly)
+                if (hardware.Transciver != HardwareCommunicatorClass.eSelvedexDev.eAD_ProUsbST)
                 {
                     Thread.Sleep(50);
                 }
-                if (hardware.Transciver == HardwareCommunicatorClass.eSelvedexDev.eTransProconTcp)
+                if (hardware.Transciver == HardwareCommunicatorClass.eSelvedexDev.eAD_ProUsb)
                 {
                     hardware.ReadByteData(Convert.ToUInt32(senderList.Count()));
                 }
@@ -365,7 +365,8 @@ namespace PROv3Libraries {
                 }
                 else if (numDataAvailable > 0)
                 {
-                    Array.Copy(hardware.ReadByteData(numDataAvailable), dataAllRead, dataReadCounter);
+                    // A later chunk is appended after the bytes already collected.
+                    dataAllRead = dataAllRead.Take((int)dataReadCounter).Concat(hardware.ReadByteData(numDataAvailable)).ToArray();
                     dataReadCounter += numDataAvailable;
                     
                     
@@ -477,8 +478,8 @@ namespace PROv3Libraries {
         }
 
         /// <summary>
-        /// The search depends on checker.GetConnectedUsbDevices. Direct asks for a single device,
-        /// Mac scans at 1200 baud, and ProUsbST asks the USB module. Any other answer returns an
+        /// The search depends on checker.GetConnectedUsbDevices. CdnUsb makes the Direct search for a
+        /// single device, ProUsb the Mac scan at 1200 baud, and ProUsbST asks the USB module. Any other answer returns an
         /// empty list. The ProUsbST branch returns null when the module does not finish within 5 s,
         /// so callers must handle null as well as an empty list.
         /// </summary>
@@ -486,7 +487,7 @@ namespace PROv3Libraries {
         {
             List<ProV3DeviceClass> devices = new List<ProV3DeviceClass>();
 
-            if (checker.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.CheckerAnswer_Direct)
+            if (checker.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.eCA_CdnUsb)
             {
                 byte[] recv;
                 ProV3DeviceClass ProV3Device = new ProV3DeviceClass();
@@ -507,16 +508,16 @@ namespace PROv3Libraries {
                 foreach (ProV3DeviceClass.eDevType E in (ProV3DeviceClass.eDevType[])Enum.GetValues
                     (typeof(ProV3DeviceClass.eDevType)))
                 {
-                    // Enum.GetValues limits this to defined eDevType values, and e_None is
+                    // Enum.GetValues limits this to defined eDevType values, and eDT_NotDeclared is
                     // excluded, so at most one device is returned.
-                    if ((ProV3Device.DevType == E) && (ProV3Device.DevType != ProV3DeviceClass.eDevType.e_None))
+                    if ((ProV3Device.DevType == E) && (ProV3Device.DevType != ProV3DeviceClass.eDevType.eDT_NotDeclared))
                     {
                         devices.Add(ProV3Device);
                         break;
                     }
                 }
             }
-            else if (checker.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.CheckerAnswer_Mac)
+            else if (checker.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.eCA_ProUsb)
             {
                 byte[] dataRx = new byte[20];
                 // These literal frames bypass Send. AD 02 07 07 is the framed Multigate_Activated
@@ -590,11 +591,11 @@ namespace PROv3Libraries {
                     devices[i] = tempDevice;
                 }
             }
-            else if (checker.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.CheckerAnswer_ProUsbST)
+            else if (checker.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.eCA_ProUsbST)
             {
                 // Send picks the tunnel route from the sender's own GetConnectedUsbDevices, so the
                 // checker's answer is copied onto the sender first.
-                sender.GetConnectedUsbDevices = HardwareCommunicatorClass.eCheckerAnswer.CheckerAnswer_ProUsbST;
+                sender.GetConnectedUsbDevices = HardwareCommunicatorClass.eCheckerAnswer.eCA_ProUsbST;
                 if (sender.tunnelOpened == false)
                 {
                     OpenTunnel(ref sender);
@@ -690,8 +691,8 @@ namespace PROv3Libraries {
             return devices;
         }
         /// <summary>
-        /// Sends the same request as the Direct search, but e_None is not filtered out, so a device
-        /// reporting e_None is still returned. An empty or non-matching reply gives an empty list.
+        /// Sends the same request as the Direct search, but eDT_NotDeclared is not filtered out, so a
+        /// device reporting eDT_NotDeclared is still returned. An empty or non-matching reply gives an empty list.
         /// </summary>
         public List<ProV3DeviceClass> GetConnectedProV3DevicesViaCdnUsb(ref HardwareCommunicatorClass sender)
         {
@@ -1103,7 +1104,7 @@ namespace PROv3Libraries {
             // after the first read that reaches that limit, or when the transceiver reports no
             // connection.
             timeOut = false;
-            while ((recv.Length == 0)&&(sender.Transciver != HardwareCommunicatorClass.eSelvedexDev.eTransNoCon))
+            while ((recv.Length == 0)&&(sender.Transciver != HardwareCommunicatorClass.eSelvedexDev.eAD_DirectUsb))
             {
                 Thread.Sleep(200);
                 recv = ReadCompleteFrame(ref sender);
@@ -1267,12 +1268,14 @@ namespace PROv3Libraries {
 
                 byte[] recv = new byte[0];
                 semafor = true;
-                // This 3 s limit sits on top of the 5 s limit in ReadCompleteFrame, and both
-                // timers clear the same static semafor.
+                // This 3 s limit sits on top of the 5 s limit in ReadCompleteFrame. Both timers
+                // clear the static semafor, which ReadCompleteFrame sets back to true, so the wait
+                // ends on timeOut, which only the timers set.
+                timeOut = false;
                 Timer timer1 = new Timer(3000);
                 timer1.Elapsed += OnTimedEvent;
                 timer1.Enabled = true;
-                while (semafor == true)
+                while (timeOut == false)
                 {
                     recv = ReadCompleteFrame(ref hardware);
                     if (recv.Length != 0)
@@ -1280,7 +1283,7 @@ namespace PROv3Libraries {
                 }
                 timer1.Enabled = false;
                 timer1.Stop();
-                if(semafor == false)
+                if(recv.Length == 0)
                 {
                     semafor = true;
                     return eCommExaminationStatus.eCommES_error;
@@ -1681,7 +1684,7 @@ namespace PROv3Libraries {
                 
                 // UART_HighSpeed is one of the orders sent to the USB module itself, so the tunnel
                 // is closed around it and reopened afterwards.
-                if (hardware.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.CheckerAnswer_ProUsbST)
+                if (hardware.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.eCA_ProUsbST)
                 {
                     CloseTunnel(ref hardware);
                     Thread.Sleep(100);
@@ -1692,7 +1695,7 @@ namespace PROv3Libraries {
 
                 Thread.Sleep(100);
 
-                if (hardware.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.CheckerAnswer_ProUsbST)
+                if (hardware.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.eCA_ProUsbST)
                 {
                     OpenTunnel(ref hardware);
                     Thread.Sleep(100);
@@ -1700,7 +1703,7 @@ namespace PROv3Libraries {
 
                 // Only a local adapter changes its own baud rate. SendFileDeactivate sets 9600
                 // again at the end, in every mode.
-                if (hardware.GetConnectedUsbDevices != HardwareCommunicatorClass.eCheckerAnswer.CheckerAnswer_ProUsbST)
+                if (hardware.GetConnectedUsbDevices != HardwareCommunicatorClass.eCheckerAnswer.eCA_ProUsbST)
                 {
                     hardware.SetBaudrate(57600);
                 }
@@ -1724,7 +1727,7 @@ namespace PROv3Libraries {
                 this._currentProgress = Convert.ToInt16((lineNumber * 100) / numberOfLines);
                 // Through the USB module, waiting reply bytes are drained after each line in place
                 // of the 25 ms pause.
-                if (hardware.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.CheckerAnswer_ProUsbST)
+                if (hardware.GetConnectedUsbDevices == HardwareCommunicatorClass.eCheckerAnswer.eCA_ProUsbST)
                 {
                     UInt32 dataAvailable = hardware.GetRxBytesAvailable();
                     byte[] recv = new byte[dataAvailable];

@@ -72,7 +72,7 @@ namespace PROv3Libraries
             // command, each followed by a 500 ms pause.
             if(supportedDevType == ProV3DeviceClass.eDevType.eDT_PRO_USB)
             {
-                sender.GetConnectedUsbDevices = HardwareCommunicatorClass.eCheckerAnswer.ecaOk;
+                sender.GetConnectedUsbDevices = HardwareCommunicatorClass.eCheckerAnswer.eCA_DirectUsb;
                 communicator.CloseTunnel(ref sender);
                 System.Threading.Thread.Sleep(500);
             }
