@@ -48,6 +48,9 @@ namespace HardwareCommunicator
         public Thread deviceCheckerThread;
         public bool tunnelOpened;
         public bool isMultiGate;
+        // Apartments WriteApartments empties on a panel: FromApto up to ToApto - 1.
+        public int FromApto = 1;
+        public int ToApto = 101;
 
         public HardwareCommunicatorClass()
         {

@@ -63,7 +63,8 @@ namespace PROv3Manager
         private void btnReadAllCards_Click(object sender, RoutedEventArgs e)
         {
             var window = (MainWindow)Window.GetWindow(this);
-            window.TaskGetAllCards();
+            // All apartments, 0 to 1023, as the older main window's read of all cards did.
+            window.TaskGetAllCards(0, 1024);
         }
 
         private async void btnWriteCards_Click(object sender, RoutedEventArgs e)

@@ -123,7 +123,7 @@ namespace PROv3Manager
     Version firmwareVersion = Version.Parse(mpro7.SoftVerString);
     if (mpro7.SoftVer != 0)
     {
-     // Only MPRO7OLD1 with a non-zero SoftVer gets firmware gating. Other models keep whatever
+     // Only eDT_MPRO7 with a non-zero SoftVer gets firmware gating. Other models keep whatever
      // IsEnabled state the earlier setters left.
      SetInterfaceToFirmware(firmwareVersion);
     }
@@ -274,7 +274,7 @@ namespace PROv3Manager
 
   public void setModeConfigFromDpsw(ProV3UMpro4Class.ModeConfigFromDpsw config)
   {
-   // A value other than NO or YES keeps the previous dipswitch state, and the address controls
+   // A value other than Dipswitch or Memory keeps the previous dipswitch state, and the address controls
    // follow that.
    if (config == ProV3UMpro4Class.ModeConfigFromDpsw.Dipswitch)
    {
@@ -295,7 +295,7 @@ namespace PROv3Manager
    // it, controls hidden for one model stay hidden for the next.
    ShowAllInterface();
    MainWindow main = ((MainWindow)Application.Current.MainWindow);
-   // MPRO7NEW1 and MDUO keep the full layout and leave the window height unchanged.
+   // eDT_NotDeclared and eDT_PrzystawkaIP keep the full layout and leave the window height unchanged.
    switch (devType)
    {
     case ProV3DeviceClass.eDevType.eDT_xPRO800:
@@ -434,7 +434,7 @@ namespace PROv3Manager
    lblVideoColor.Visibility = System.Windows.Visibility.Collapsed;
    lblVideoColorValue.Visibility = System.Windows.Visibility.Collapsed;
    gdVideoColorSlider.Visibility = System.Windows.Visibility.Collapsed;
-   // Brightness and colour are hidden for every caller. Passing XPRO800 also hides preview and the
+   // Brightness and colour are hidden for every caller. Passing eDT_xPRO800 also hides preview and the
    // whole video header, which is why UproInterfaceSet passes it.
    if (devType == ProV3DeviceClass.eDevType.eDT_xPRO800)
    {
@@ -618,8 +618,8 @@ namespace PROv3Manager
 
   private void TsConfigDipswitch_Checked(object sender, RoutedEventArgs e)
   {
-   // Switch on means configuration from dipswitch is YES and the address controls are enabled; off
-   // means NO and they are disabled.
+   // Switch on means configuration from memory and the address controls are enabled; off
+   // means configuration from the dipswitch and they are disabled.
    if (this.tsConfigDipswitch.IsOn)
    {
     this.dipswitch = false;

@@ -19,7 +19,7 @@ namespace PROv3Manager
     public partial class MainWindow : MetroWindow
     {
         /// <summary>
-        /// Settings are read only when unlockstatus ends up as error. That happens when FlagUnlock
+        /// Settings are read only when unlockstatus ends up as eCommES_unblocked. That happens when FlagUnlock
         /// is already set, or when an mPro7 reports firmware below 3.0.7. Any exception, including
         /// a failed cast or version parse, ends the method silently in the outer catch.
         /// </summary>
@@ -61,7 +61,7 @@ namespace PROv3Manager
                             // Read settings
                             CommunicationClass.eCommExaminationStatus status = CommunicationClass.eCommExaminationStatus.eCommES_error;
 
-                            // Any other DevType leaves status at preparation, so it falls through
+                            // Any other DevType leaves status at eCommES_error, so it falls through
                             // to the error dialog below.
                             switch (proV3DeviceClass.DevType)
                             {
@@ -131,7 +131,7 @@ namespace PROv3Manager
                                 case ProV3DeviceClass.eDevType.eDT_xPRO800:
                                 case ProV3DeviceClass.eDevType.eDT_xPRO800V:
                                     // Only units of the exact same DevType are listed, so
-                                    // Pro800Call and Pro800Cdn units never share the grid.
+                                    // eDT_xPRO800 and eDT_xPRO800V units never share the grid.
                                     List<ProV3xPro800Class> list9 = new List<ProV3xPro800Class>();
                                     foreach (ProV3xPro800Class device4 in _xpro800List)
                                     {
@@ -286,7 +286,7 @@ namespace PROv3Manager
                         {
                             ProV3PanelClass p = (ProV3PanelClass)panelEdit;
                             // A panel already flagged as unlocked skips the unlock exchange.
-                            // Examine runs only when unlockstatus is error, whether that was set
+                            // Examine runs only when unlockstatus is eCommES_unblocked, whether that was set
                             // here or returned by UnlockProV3Device.
                             if (panelEditx.FlagUnlock)
                             {
@@ -377,7 +377,7 @@ namespace PROv3Manager
         }
 
         /// <summary>
-        /// Nothing is shown at all unless UnlockProV3Device returns error.
+        /// Nothing is shown at all unless UnlockProV3Device returns eCommES_unblocked.
         /// </summary>
         public void setMultigateSettings(ProV3MultigateClass multigateEdit)
         {

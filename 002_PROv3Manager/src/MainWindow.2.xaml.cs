@@ -155,7 +155,7 @@ namespace PROv3Manager
                 panels.panelkeyboard.DataContext = _panelToEdit;
                 panels.panelAdministration.DataContext = _panelToEdit;
             }
-            // eElAndStrk maps to the electrolock option and eRelay to the relay option. Every
+            // lt_electroLock maps to the electrolock option and lt_relay to the relay option. Every
             // other lock type falls to the reverse option.
             if (_panelToEdit.ElockType == ProV3PanelClass.eLockType.lt_electroLock)
             {
@@ -284,7 +284,7 @@ namespace PROv3Manager
                         Name = ProV3DeviceClass.GetDevName(ProV3DeviceClass.eDevType.eDT_UMPRO4),
                         DevType = ProV3DeviceClass.eDevType.eDT_UMPRO4
                     };
-                    // Exactly one of the two eMaster entries is listed. Below 3.0.7 it carries the
+                    // Exactly one of the two eDT_UMPRO4 entries is listed. Below 3.0.7 it carries the
                     // library name, from 3.0.7 on the resource label: 3.0.6 gets the first, 3.0.7
                     // the second.
                     if (version < monitorColorChange)
@@ -386,7 +386,7 @@ namespace PROv3Manager
                 insideUnitsTopBarContent = lblTopBarTitle.Content.ToString();
                 lblTopBarTitle.Visibility = Visibility.Visible;
                 btnDeviceSelect.Visibility = Visibility.Visible;
-                // Passing 3.0.7 lists the resource-labelled eMaster entry rather than the
+                // Passing 3.0.7 lists the resource-labelled eDT_UMPRO4 entry rather than the
                 // library-named one.
                 btnDeviceSelect.ItemsSource = GetDevicesName(DevTypes.insideUnits, new Version("3.0.7"));
                 insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eDT_MPRO7);
@@ -434,7 +434,7 @@ namespace PROv3Manager
                 lblTopBarTitle.Visibility = Visibility.Visible;
                 btnDeviceSelect.Visibility = Visibility.Visible;
                 // This uses the device's own firmware version, so below 3.0.7 the selector shows
-                // the library-named eMaster entry. SoftVerString must parse or the Version
+                // the library-named eDT_UMPRO4 entry. SoftVerString must parse or the Version
                 // constructor throws.
                 btnDeviceSelect.ItemsSource = GetDevicesName(DevTypes.insideUnits, new Version(_umproToEdit.SoftVerString));
                 insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eDT_UMPRO4);
@@ -510,7 +510,7 @@ namespace PROv3Manager
                     }
                 }
                 // When the current interface type is not in the list, the page falls back to the
-                // eMaster interface.
+                // eDT_UMPRO4 interface.
                 if (findDevice == false) { insideUnits.insideUnitsSettings.SetInterface(ProV3DeviceClass.eDevType.eDT_UMPRO4); }
             }
             else if (page == "multigate")

@@ -253,7 +253,7 @@ namespace PROv3Manager
                             {
                                 break;
                             }
-                            // Firmware below 3.0.7 is not unlocked at all; status is taken as OK
+                            // Firmware below 3.0.7 is not unlocked at all; status is taken as eCommES_unblocked
                             // and FlagUnlock is set instead. For example, "3.0.6" skips
                             // UnlockProV3Device, while "3.0.7" and later go through it.
                             // Version.Parse throws on a SoftVerString that is not a version, and
@@ -468,7 +468,7 @@ namespace PROv3Manager
                             {
                                 break;
                             }
-                            // Status starts as NoAnswer, so entries skipped by the type check
+                            // Status starts as eCommES_error, so entries skipped by the type check
                             // below count as not reached. They stay in _umproList but do not raise
                             // counter. The grid's ItemsSource is the local list, so the grid shows
                             // only units of the selected type.
@@ -548,7 +548,7 @@ namespace PROv3Manager
                             _panelZSToEdit.PasswordToUnlock = pass;
                             if (communicator.UnlockProV3Device(ref hwSender, ref _panelZSToEdit) == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
-                                // The ComoProCode branch also sets isPanelConnected, and it shares
+                                // The PanelProZS branch also sets isPanelConnected, and it shares
                                 // the panel grid and panel settings with the Panel branch.
                                 isPanelZSConnected = true;
                                 isPanelConnected = true;
@@ -702,7 +702,7 @@ namespace PROv3Manager
                                 break;
                             }
                             // As in the UMPRO/UPro branch, only entries whose DevType equals the
-                            // selected type are unlocked and shown. The rest keep NoAnswer and do
+                            // selected type are unlocked and shown. The rest keep eCommES_error and do
                             // not raise counter.
                             CommunicationClass.eCommExaminationStatus status = CommunicationClass.eCommExaminationStatus.eCommES_error;
                             clonedXPro800.PasswordToUnlock = pass;
@@ -827,7 +827,7 @@ namespace PROv3Manager
                     }
                     else
                     {
-                        // NoDevice and any type without a branch above end here. The message has
+                        // eDT_NotDeclared and any type without a branch above end here. The message has
                         // an empty title.
                         if (ProgressAlert.IsOpen)
                         {

@@ -609,13 +609,13 @@ namespace PROv3Manager
                 // every non-zero apartment, then lock code change off. The unlock runs only if
                 // every earlier step returns without throwing.
                 communicator.LockCodeChange(ref hwSender, true, _devicesForFirmwareUpdateList, _panelToEdit);
-                communicator.AllCardsRemove(ref _panelToEdit, ref hwSender, ref hwChecker);
-                // Apartment 0 carries the administration cards and goes through
-                // WriteAdministrateCardList. The loop below skips it.
+                communicator.ApartmentClear(ref _panelToEdit, ref hwSender, ref hwChecker);
+                // Apartment 0 carries the administration cards and is written first. The loop
+                // below skips it.
                 ApartmentEntry apartmentWithAdministrate = apartmentsToWrite.Find(result => result.Number == 0);
                 if (apartmentWithAdministrate != null)
                 {
-                    communicator.WriteAdministrateCardList(apartmentWithAdministrate.AssociatedCards, ref _panelToEdit, ref hwSender, ref hwChecker);
+                    communicator.ApartmentWrite(apartmentWithAdministrate, ref _panelToEdit, ref hwSender, ref hwChecker, isPanelZS);
                 }
                 for (int i = hwSender.FromApto; i < hwSender.ToApto; i++)
                 {

@@ -600,8 +600,8 @@ namespace PROv3Manager
                     testRes = readDevIOMini.Compare(tempDevIOMini);
                     break;
             }
-            // A read-back comparison counts only when the examination reports comm_verified_ok.
-            // The status starts as comm_busy, so a device type not listed in the switch returns
+            // A read-back comparison counts only when the examination reports eCommES_ok.
+            // The status starts as eCommES_error, so a device type not listed in the switch returns
             // false.
             if (examinationResult == CommunicationClass.eCommExaminationStatus.eCommES_ok)
                 return testRes;

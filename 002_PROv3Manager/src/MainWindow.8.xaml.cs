@@ -101,7 +101,7 @@ namespace PROv3Manager {
                             _xpro800Entrys.Clear();
                             _xpro800Entrys.Add((PROv3Libraries.XPro800Entry)xmlSerializer.Deserialize(textReader));
                             // Both XPRO800 variants are read as XPro800Entry and registered as
-                            // eDevXpro800r, whatever the first device's type.
+                            // eDT_xPRO800, whatever the first device's type.
                             DevicesAdd(PROv3Libraries.ProV3DeviceClass.eDevType.eDT_xPRO800);
                             break;
                         case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_MPRO7:
@@ -132,7 +132,7 @@ namespace PROv3Manager {
                         AnimateShow = true,
                         AnimateHide = true
                     };
-                    // eDevMultigate has no case here, so a Multigate file loads without a notice.
+                    // eDT_Multigate has no case here, so a Multigate file loads without a notice.
                     switch (devType) {
                         case PROv3Libraries.ProV3DeviceClass.eDevType.eDT_xPRO800:
                             await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(parentWindow, (string)base.Resources["msgTitleXPRO800sLoad"], (string)base.Resources["msgMessageXPRO800sLoad"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, settings);
@@ -402,7 +402,7 @@ namespace PROv3Manager {
                     Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
                     PROv3Libraries.ProV3DeviceClass proV3DeviceClass = new PROv3Libraries.ProV3DeviceClass();
                     proV3DeviceClass.DevType = PROv3Libraries.ProV3DeviceClass.eDevType.eDT_PRO_IO60;
-                    // The name part comes from a blank ProV3DeviceClass typed eDevIO8x8, not from
+                    // The name part comes from a blank ProV3DeviceClass typed eDT_PRO_IO60, not from
                     // the selected unit, so only the MAC part tells the files apart.
                     saveFileDialog.FileName = proV3DeviceClass.DevName.Replace('/', '_') + "_" + ((PROv3Libraries.ProV3DeviceClass)obj).MacString.Replace(":", "");
                     saveFileDialog.DefaultExt = ".xml";

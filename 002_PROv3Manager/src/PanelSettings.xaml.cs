@@ -252,7 +252,7 @@ namespace PROv3Manager
         }
 
         /// <summary>
-        /// The name-list buttons are only visible for DEV_CALLER_UNIT.
+        /// The name-list buttons are only visible for eDT_MODULO.
         /// </summary>
         private void btnNameList_Click(object sender, RoutedEventArgs e)
         {

@@ -57,7 +57,7 @@ namespace PROv3Manager
 
     public void setModeOutputMode(ModeOutputMode type)
     {
-      // With eLock set, every mode except CDNU selects the Elock button.
+      // With eLock set, every mode except OutputOnly selects the Elock button.
       if (eLock == true)
       {
         if (type == ModeOutputMode.OutputOnly)
@@ -73,7 +73,7 @@ namespace PROv3Manager
       }
       else
       {
-        // Without eLock, values other than IO and CDNU leave the buttons and modeIO unchanged.
+        // Without eLock, values other than InputOutput and OutputOnly leave the buttons and modeIO unchanged.
         if (type == ModeOutputMode.InputOutput)
         {
           rbOutputModeIO.IsChecked = true;

@@ -77,7 +77,7 @@ namespace PROv3Manager
         /// <param name="config">Mode to set</param>
         public void setModeConfigFromDpsw(ProV3VideoSw2Mini.ModeConfigFromDpsw config)
         {
-            // The mapping is inverted: Addresses sets the switch off and dipswitch true. Any other
+            // The mapping is inverted: Dipswitch sets the switch off and dipswitch true. Any other
             // mode changes neither, so the previous state stays.
             if (config == ProV3VideoSw2Mini.ModeConfigFromDpsw.Dipswitch)
             {

@@ -878,6 +878,47 @@ namespace PROv3Libraries {
             return true;
         }
         /// <summary>
+        /// Empties one apartment: it is written with no cards, no open notification and no code
+        /// (0xFFFF, as the cleared flash holds), in ApartmentWrite's four blocks.
+        /// </summary>
+        public bool CardListRemove(ref ProV3PanelClass device, ref HardwareCommunicatorClass sender, ref HardwareCommunicatorClass checker, ushort apartmentNumber, bool isPanelZS)
+        {
+            PROv3Manager.ApartmentEntry emptyApartment = new PROv3Manager.ApartmentEntry();
+            emptyApartment.Number = apartmentNumber;
+            emptyApartment.Code = 0xFFFF;
+            return ApartmentWrite(emptyApartment, ref device, ref sender, ref checker, isPanelZS);
+        }
+        /// <summary>
+        /// Sends LockDevice to every listed device except the panel being written, with its MAC and
+        /// 0x4A to lock (lockState true) or 0xB5 to release, as the activate frames use them. Each
+        /// device acknowledges with 0x55; a missing acknowledgement gives false, but the rest are
+        /// still sent.
+        /// </summary>
+        public bool LockCodeChange(ref HardwareCommunicatorClass sender, bool lockState, List<ProV3DeviceClass> devices, ProV3PanelClass panel)
+        {
+            bool result = true;
+            foreach (ProV3DeviceClass device in devices ?? new List<ProV3DeviceClass>())
+            {
+                if (device.MAC == panel.MAC)
+                {
+                    continue;
+                }
+                Initialize(eCommOrder.CommOrder_LockDevice);
+                LoadByte(device.MacByte(0));
+                LoadByte(device.MacByte(1));
+                LoadByte(device.MacByte(2));
+                LoadByte(device.MacByte(3));
+                LoadByte(lockState ? (byte)0x4A : (byte)0xB5);
+                Send(ref sender);
+                byte[] recv = ReadCompleteFrame(ref sender);
+                if (recv.Length != 2 || recv[1] != 0x55)
+                {
+                    result = false;
+                }
+            }
+            return result;
+        }
+        /// <summary>
         /// Parameters go in frames 1 and 2, each followed by 200 ms and a 0x55 acknowledgement. The
         /// first failure returns false, so frame 2 is then never sent.
         /// </summary>

@@ -47,7 +47,8 @@ namespace Dropbox.Api.Files
             return Task.FromResult(new DownloadResponse(File.OpenRead(LocalPath(path))));
         }
 
-        // Only WriteMode.Overwrite exists here: the file is written whether it exists or not.
+        // Only WriteMode.Overwrite exists here: the file is written whether it exists or not, so
+        // autorename, mute, property groups and strict conflict change nothing.
         public async Task<FileMetadata> UploadAsync(string path, WriteMode mode, bool autorename, DateTime? clientModified, bool mute, object propertyGroups, bool strictConflict, Stream body)
         {
             string file = LocalPath(path);

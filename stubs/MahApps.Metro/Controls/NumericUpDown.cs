@@ -57,8 +57,8 @@ namespace MahApps.Metro.Controls
         private void TakeText()
         {
             double number;
-            if (string.IsNullOrWhiteSpace(Text)) Value = null;
-            else if (double.TryParse(Text, NumberStyles.Float, CultureInfo.CurrentCulture, out number)) Value = number;
+            if (string.IsNullOrWhiteSpace(Text)) SetCurrentValue(ValueProperty, null);
+            else if (double.TryParse(Text, NumberStyles.Float, CultureInfo.CurrentCulture, out number)) SetCurrentValue(ValueProperty, number);
             Text = Value?.ToString(CultureInfo.CurrentCulture) ?? "";
         }
 
@@ -74,7 +74,7 @@ namespace MahApps.Metro.Controls
             else if (e.Key == Key.Up || e.Key == Key.Down)
             {
                 TakeText();
-                Value = (Value ?? 0) + (e.Key == Key.Up ? Interval : -Interval);
+                SetCurrentValue(ValueProperty, (Value ?? 0) + (e.Key == Key.Up ? Interval : -Interval));
                 e.Handled = true;
             }
             base.OnPreviewKeyDown(e);

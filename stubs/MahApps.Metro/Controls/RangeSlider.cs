@@ -26,8 +26,8 @@ namespace MahApps.Metro.Controls
 
         public event System.EventHandler<RangeSelectionChangedEventArgs<double>> RangeSelectionChanged;
 
-        // Apartment numbers fit one byte; a value past the sliders' end is kept, only the thumb stops at the end.
-        private readonly Slider lower = new Slider { Maximum = 255 }, upper = new Slider { Maximum = 255 };
+        // Apartment numbers run 0 to 1023; a value past the sliders' end is kept, only the thumb stops at the end.
+        private readonly Slider lower = new Slider { Maximum = 1023 }, upper = new Slider { Maximum = 1023 };
         private bool showing;
 
         public RangeSlider()

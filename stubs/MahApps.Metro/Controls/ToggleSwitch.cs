@@ -11,11 +11,6 @@ namespace MahApps.Metro.Controls
 
         public event RoutedEventHandler Toggled;
 
-        public ToggleSwitch()
-        {
-            IsChecked = false;
-        }
-
         public bool IsOn
         {
             get { return (bool)GetValue(IsOnProperty); }
@@ -25,19 +20,19 @@ namespace MahApps.Metro.Controls
         protected override void OnChecked(RoutedEventArgs e)
         {
             base.OnChecked(e);
-            IsOn = true;
+            SetCurrentValue(IsOnProperty, true);
         }
 
         protected override void OnUnchecked(RoutedEventArgs e)
         {
             base.OnUnchecked(e);
-            IsOn = false;
+            SetCurrentValue(IsOnProperty, false);
         }
 
         private static void OnIsOnChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var toggle = (ToggleSwitch)d;
-            toggle.IsChecked = (bool)e.NewValue;
+            toggle.SetCurrentValue(IsCheckedProperty, e.NewValue);
             toggle.Toggled?.Invoke(toggle, new RoutedEventArgs());
         }
     }
