@@ -43,7 +43,7 @@ public class CommunicationTests
     [InlineData(DevType.eDT_Multigate, 2)]
     public void Examine_ReadsTheFramesOfEachFamily(DevType type, int frames)
     {
-        dynamic seed = Seed(type);
+        ProV3DeviceClass seed = Seed(type);
         using DeviceSimulator sim = new DeviceSimulator(true, SimDevice.Holding(seed, frames));
         // As found by the search (MPRO7 3.0.7 and later has three frames).
         dynamic read = Activator.CreateInstance(seed.GetType());
@@ -87,7 +87,9 @@ public class CommunicationTests
         using DeviceSimulator sim = new DeviceSimulator(false, dev);
         HardwareCommunicatorClass hw = sim.Link;
         ProV3DeviceClass found = new ProV3DeviceClass { MAC = dev.Mac };
-        Assert.Equal(expected, comm.ExamineProV3Device(ref hw, ref found));
+        Task<Status> examine = Task.Run(() => comm.ExamineProV3Device(ref hw, ref found));
+        Assert.True(examine.Wait(10000), "a silent device keeps ExamineProV3Device waiting");
+        Assert.Equal(expected, examine.Result);
         Assert.Equal(expected == Status.eCommES_ok ? dev.Type : DevType.eDT_NotDeclared, found.DevType);
     }
 

@@ -224,7 +224,7 @@ internal sealed class DeviceSimulator : IDisposable
             if (d.SplitReply)
             {
                 pty.Write(f.Take(f.Length / 2).ToArray());
-                Thread.Sleep(40);
+                Thread.Sleep(200);
                 f = f.Skip(f.Length / 2).ToArray();
             }
             pty.Write(f);
