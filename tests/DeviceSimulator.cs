@@ -223,9 +223,12 @@ internal sealed class DeviceSimulator : IDisposable
                 f[f.Length - 1] ^= 0xFF;
             if (d.SplitReply)
             {
-                pty.Write(f.Take(f.Length / 2).ToArray());
+                // The first byte alone, then part of the rest, then the remainder.
+                pty.Write(f.Take(1).ToArray());
                 Thread.Sleep(200);
-                f = f.Skip(f.Length / 2).ToArray();
+                pty.Write(f.Skip(1).Take(f.Length / 2).ToArray());
+                Thread.Sleep(200);
+                f = f.Skip(1 + f.Length / 2).ToArray();
             }
             pty.Write(f);
         }

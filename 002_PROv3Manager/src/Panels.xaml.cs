@@ -214,11 +214,7 @@ namespace PROv3Manager
         {
             MainWindow win = (MainWindow)Window.GetWindow(this);
 
-            // Every row is passed, selected or not, with true instead of the false used for a
-            // selection.
-            List<object> itemsList = dgdPanelContent.Items.Cast<object>().ToList();
-
-            win.dialogProgramDevices(true, itemsList);
+            win.dialogProgramPanels(true);
         }
 
         private void dgdPanelContent_MouseDoubleClick(object sender, MouseButtonEventArgs e)

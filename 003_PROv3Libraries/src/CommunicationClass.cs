@@ -368,8 +368,9 @@ namespace PROv3Libraries {
                     // A later chunk is appended after the bytes already collected.
                     dataAllRead = dataAllRead.Take((int)dataReadCounter).Concat(hardware.ReadByteData(numDataAvailable)).ToArray();
                     dataReadCounter += numDataAvailable;
-                    
-                    
+                    // The length is taken once the first two bytes are in, whichever piece brought them.
+                    if ((frameLength == 0) && (dataReadCounter >= 2))
+                        frameLength = dataAllRead[1];
                 }
                 // Polling continues until length + 2 bytes are in. With nothing received,
                 // frameLength stays 0, so the full 5 s pass. Once a timer clears semafor, the
@@ -395,7 +396,7 @@ namespace PROv3Libraries {
             if ((dataRead.Length != 0) && (dataRead[0] == 0xAD))
             {
                 frameLength = dataRead[1];
-                if (frameLength > (dataRead.Length + 2))
+                if ((frameLength + 2) > dataRead.Length)
                 {
                     return new byte[0];
                 }
