@@ -1,5 +1,7 @@
 // Stand-in for MahApps.Metro's dialogs (DialogManager, MessageDialogStyle, MessageDialogResult, MetroDialogSettings):
-// each dialog is a small WPF window over the MetroWindow; the returned task ends when the user closes it.
+// each dialog is a small WPF window over the MetroWindow. As with the package, an awaiting caller always gets control
+// back first: ShowMessageAsync's task ends when the user closes the dialog, and ShowProgressAsync's task is completed
+// from the dispatcher, once the window has been shown and laid out, after the caller's current work is done.
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -43,7 +45,15 @@ namespace MahApps.Metro.Controls.Dialogs
             bool isCancelable = false, MetroDialogSettings settings = null)
         {
             settings = settings ?? new MetroDialogSettings();
-            return Task.FromResult(DispatcherOf(window).Invoke(() => new ProgressDialogController(new DialogWindow(window, title, message), isCancelable, settings.NegativeButtonText)));
+            var shown = new TaskCompletionSource<ProgressDialogController>();
+            var dispatcher = DispatcherOf(window);
+            dispatcher.BeginInvoke(new System.Action(() =>
+            {
+                var controller = new ProgressDialogController(new DialogWindow(window, title, message), isCancelable, settings.NegativeButtonText);
+                // Loaded comes after the layout pass in which the shown window (and any page the caller put up) is laid out.
+                dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, new System.Action(() => shown.TrySetResult(controller)));
+            }));
+            return shown.Task;
         }
 
         private static System.Windows.Threading.Dispatcher DispatcherOf(Window window)

@@ -1,5 +1,7 @@
 // Stand-in for MahApps.Metro's ProgressDialogController: drives a progress window from any thread.
 // The window closes only through CloseAsync; its close box and its cancel button set IsCanceled while it is cancelable.
+// CloseAsync marks the dialog closed at once; the window is closed from the dispatcher, which then completes the task,
+// so an awaiting caller gets control back first, as with the package.
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -44,8 +46,10 @@ namespace MahApps.Metro.Controls.Dialogs
 
         public Task CloseAsync()
         {
-            dialog.Dispatcher.Invoke(() => { IsOpen = false; dialog.Close(); });
-            return Task.CompletedTask;
+            IsOpen = false;
+            var closed = new TaskCompletionSource<bool>();
+            dialog.Dispatcher.BeginInvoke(new System.Action(() => { dialog.Close(); closed.TrySetResult(true); }));
+            return closed.Task;
         }
 
         private void Cancelable(bool value)
