@@ -122,6 +122,25 @@ public class CommunicationTests
         Assert.Equal(dev.Unlocked, panel.FlagUnlock);
     }
 
+    // The Modulo takes the 0x11 unlock; its reply must not be left on the link for the examination.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void Modulo_UnlockedThenExamined_ReadsItsSettings(bool viaProUsbSt)
+    {
+        ProV3ModuloClass seed = (ProV3ModuloClass)Seed(DevType.eDT_MODULO);
+        SimDevice dev = SimDevice.Holding(seed, 3);
+        dev.Unlocked = false;
+        using DeviceSimulator sim = new DeviceSimulator(viaProUsbSt, dev);
+        HardwareCommunicatorClass hw = sim.Link;
+        ProV3ModuloClass modulo = new ProV3ModuloClass { MAC = seed.MAC, PasswordToUnlock = seed.Password };
+        Assert.Equal(Status.eCommES_unblocked, comm.UnlockProV3Device(ref hw, ref modulo));
+        Assert.True(modulo.FlagUnlock);
+        Assert.Equal(Status.eCommES_ok, comm.ExamineProV3Device(ref hw, ref modulo));
+        for (byte n = 1; n < 3; n++)
+            Assert.Equal(dev.Params[n], modulo.DevPrepareToWrite(n).Skip(5));
+    }
+
     [Fact]
     public void ApartmentWrite_ThenApartmentAnalyse_GiveTheSameApartment()
     {

@@ -672,13 +672,13 @@ namespace PROv3Manager
    if (this.rbF2OperatingMode2.IsChecked == true)
    {
     this.updActiveF2TimeActive.IsEnabled = true;
-    // Relies on currentDevice being a ProV3xPro800Class. Only setXPro800Data sets these buttons,
-    // and they are collapsed for other models.
-    this.updActiveF2TimeActive.Value = ((ProV3xPro800Class)this.currentDevice).ActiveF2Time;
    }
    else
    {
     this.updActiveF2TimeActive.IsEnabled = false;
+    // Pulse is a F2 time of 0. Relies on currentDevice being a ProV3xPro800Class. Only
+    // setXPro800Data sets these buttons, and they are collapsed for other models.
+    ((ProV3xPro800Class)this.currentDevice).ActiveF2Time = 0;
    }
   }
 

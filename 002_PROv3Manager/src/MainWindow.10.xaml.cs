@@ -416,9 +416,8 @@ namespace PROv3Manager
                     // object is assigned again.
                     multigate.multigateSettings.DataContext = null;
                     multigate.multigateSettings.DataContext = multigateEdit;
-                    // The password text comes from _multigateToEdit, not multigateEdit. "D4" pads
-                    // it to four digits, so 7 becomes "0007".
-                    multigate.multigateSettings.txtNewAdministratorPassword.Text = _multigateToEdit.Password.ToString("D4");
+                    // "D4" pads the password to four digits, so 7 becomes "0007".
+                    multigate.multigateSettings.txtNewAdministratorPassword.Text = multigateEdit.Password.ToString("D4");
 
                 }
             }
@@ -810,8 +809,8 @@ namespace PROv3Manager
                 _lastCdnUsbStatus = false;
                 _lastProUsbStatus = false;
                 _lastProUsbSTStatus = false;
-                _panelToEdit = null;
-                _panelZSToEdit = null;
+                _panelToEdit = new ProV3PanelClass();
+                _panelZSToEdit = new ProV3PanelZSClass();
                 _detectedDevices.Clear();
                 _devicesForFirmwareUpdateList.Clear();
                 _io60List.Clear();

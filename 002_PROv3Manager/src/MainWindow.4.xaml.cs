@@ -346,11 +346,7 @@ namespace PROv3Manager
                         {
                             ProV3IoMiniClass clonedIo = new ProV3IoMiniClass();
                             clonedIo.AdoptDevice(io);
-                            // The I/O, video-switch and Multigate branches read the password from
-                            // the devices.pwdManagementPassword text for each unit, not from pass.
-                            // Convert.ToUInt16 throws FormatException on non-numeric text and
-                            // OverflowException above 65535.
-                            clonedIo.PasswordToUnlock = Convert.ToUInt16(devices.pwdManagementPassword.Text);
+                            clonedIo.PasswordToUnlock = pass;
                             CommunicationClass.eCommExaminationStatus status = communicator.UnlockProV3Device(ref hwSender, ref clonedIo);
                             // The unit goes into _io60List whatever the unlock result, so units
                             // that did not answer are still listed. Only those that answered OK
@@ -406,7 +402,7 @@ namespace PROv3Manager
                             // _videoSw2MiniToEdit is pointed at the clone so the ref unlock works
                             // on the listed instance. The clone is added to _videoSw2List whatever
                             // the result.
-                            _videoSw2MiniToEdit.PasswordToUnlock = Convert.ToUInt16(devices.pwdManagementPassword.Text);
+                            _videoSw2MiniToEdit.PasswordToUnlock = pass;
                             _videoSw2List.Add(clonedVideoSw2);
                             if (communicator.UnlockProV3Device(ref hwSender, ref _videoSw2MiniToEdit) == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)
                             {
@@ -782,7 +778,7 @@ namespace PROv3Manager
                             // DevType is forced to Multigate before the unlock, whatever type the
                             // adopted data carried.
                             clonedMultigate.DevType = ProV3DeviceClass.eDevType.eDT_Multigate;
-                            clonedMultigate.PasswordToUnlock = Convert.ToUInt16(devices.pwdManagementPassword.Text);
+                            clonedMultigate.PasswordToUnlock = pass;
                             CommunicationClass.eCommExaminationStatus status = communicator.UnlockProV3Device(ref hwSender, ref clonedMultigate);
                             _multigateList.Add(clonedMultigate);
                             if (status == CommunicationClass.eCommExaminationStatus.eCommES_unblocked)

@@ -3,9 +3,8 @@ namespace PROv3Manager {
 
         public void SaveDevicesToFile(PROv3Libraries.ProV3DeviceClass.eDevType devType, System.Collections.Generic.List<object> devices) {
             bool flag = false;
-            // Nothing is saved without a selected row in the unit grid, even when devices is
-            // non-empty.
-            if (insideUnits.dgdInsideUnits.SelectedItem == null) {
+            // Nothing is saved without a device to save.
+            if (devices.Count == 0) {
                 return;
             }
             foreach (object obj in devices) {

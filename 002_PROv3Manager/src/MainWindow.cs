@@ -668,10 +668,9 @@ namespace PROv3Manager
 
         try
         {
-          if (communicator.TimerExamine(ref hwSender, dev) == PROv3Libraries.CommunicationClass.eCommExaminationStatus.eCommES_ok)
+          if (communicator.TimerExamine(ref hwSender, dev) != PROv3Libraries.CommunicationClass.eCommExaminationStatus.eCommES_ok)
           {
-            // Only an OK result clears the flag. On any other status or an exception, the device
-            // is examined again on the next tick.
+            // A device that no longer answers is locked again; one that answers stays unlocked.
             dev.FlagUnlock = false;    // Flag Unlock converted to active false
           }
         }

@@ -163,7 +163,7 @@ namespace PROv3Manager
 
         private void InputType1_Checked(object sender, RoutedEventArgs e)
         {
-            MainWindow w = (MainWindow)Window.GetWindow(this);
+            MainWindow w = (MainWindow)Application.Current.MainWindow;
             w.SetInputType(false);
             updInputRingAddress.IsEnabled = false;
         }
@@ -173,7 +173,7 @@ namespace PROv3Manager
         /// </summary>
         private void InputType2_Checked(object sender, RoutedEventArgs e)
         {
-            MainWindow w = (MainWindow)Window.GetWindow(this);
+            MainWindow w = (MainWindow)Application.Current.MainWindow;
             w.SetInputType(true);
             updInputRingAddress.IsEnabled = true;
         }

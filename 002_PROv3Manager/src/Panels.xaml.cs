@@ -214,7 +214,10 @@ namespace PROv3Manager
         {
             MainWindow win = (MainWindow)Window.GetWindow(this);
 
-            win.dialogProgramPanels(true);
+            // Every row is passed, selected or not; ProgramDevices writes each by its type.
+            List<object> itemsList = dgdPanelContent.Items.Cast<object>().ToList();
+
+            win.dialogProgramDevices(false, itemsList);
         }
 
         private void dgdPanelContent_MouseDoubleClick(object sender, MouseButtonEventArgs e)

@@ -181,7 +181,7 @@ namespace PROv3Manager
       rbOutputMonostableSP.Clear();
       rbOutputBistableSP.Clear();
 
-      MainWindow main = (MainWindow)Window.GetWindow(this);
+      MainWindow main = (MainWindow)Application.Current.MainWindow;
       if (name == "rbOutputModeIO")
       {
         modeIO = true;

@@ -1235,19 +1235,13 @@ namespace PROv3Libraries {
         }
 
         /// <summary>
-        /// Sends the 0x11 form and returns eCommES_unblocked without reading any reply. FlagUnlock
-        /// is left unchanged.
+        /// The Modulo takes the 0x11 form; UnlockAllProV3Device sends it, reads the reply and sets
+        /// FlagUnlock.
         /// </summary>
         public eCommExaminationStatus UnlockProV3Device(ref HardwareCommunicatorClass hardware, ref ProV3ModuloClass device)
         {
-            Initialize(eCommOrder.CommOrder_UnlockDevice);
-            LoadByte(0x11);
-            int passwort = device.PasswordToUnlock & 0xFF;
-            LoadByte((byte)passwort);
-            passwort = (device.PasswordToUnlock >> 8) & 0xFF;
-            LoadByte((byte)passwort);
-            Send(ref hardware);
-            return eCommExaminationStatus.eCommES_unblocked;
+            ProV3PanelClass panel = device;
+            return UnlockAllProV3Device(ref hardware, ref panel);
         }
         public eCommExaminationStatus UnlockProV3Device(ref HardwareCommunicatorClass hardware, ProV3DeviceClass device)
         {
