@@ -378,7 +378,7 @@ namespace PROv3Manager
 		{
 			try
 			{
-				string path = "https://updates.example/Install_files/PRO3Manager/description.xml";
+				string path = PROv3Manager.Properties.Settings.Default.UpdateDescriptionAddress;
 
 				string pathToDownload = folderPath + "temp.xml";
 				WebClient wC = new WebClient();

@@ -218,7 +218,7 @@ namespace PROv3Libraries
         /// </summary>
         public static string GetLinkPath(eDevType eDevType)
         {
-            string xmlPathToCheckNow = "https://update.vendor.example/firmware/";
+            string xmlPathToCheckNow = Settings.Default.FirmwareAddress;
             {
                 if (eDevType == eDevType.eDT_PanelPro6NP) { xmlPathToCheckNow += "WP0131/"; }
                 else if (eDevType == eDevType.eDT_MPRO7) { xmlPathToCheckNow += "WP0130/"; }

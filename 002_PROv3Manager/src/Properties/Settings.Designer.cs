@@ -48,5 +48,17 @@ namespace PROv3Manager.Properties {
                 this["Colors"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://updates.example/Install_files/PRO3Manager/description.xml")]
+        public string UpdateDescriptionAddress {
+            get {
+                return ((string)(this["UpdateDescriptionAddress"]));
+            }
+            set {
+                this["UpdateDescriptionAddress"] = value;
+            }
+        }
     }
 }
