@@ -42,6 +42,7 @@ public class HardwareCommunicatorTests
     [InlineData("PROUSB=/dev/null", Answer.eCA_ProUsb, true, false)]
     [InlineData("ACOCDN=/dev/null;PROUSB=/dev/null", Answer.eCA_BothDevices, true, true)]
     [InlineData("ACOCDN=/dev/null;ACOCDN=/dev/null", Answer.eCA_TooManyDevices, false, false)]
+    [InlineData("DIRECTUSB=/dev/null", Answer.eCA_DirectUsb, false, false)]
     public void Checker_AnswersFromTheListedProgrammers(string devices, Answer expected, bool pro, bool cdn)
     {
         Environment.SetEnvironmentVariable("FTD2XX_DEVICES", devices);

@@ -381,6 +381,10 @@ namespace HardwareCommunicator
                             }
                             detectedPro = true;
                         }
+                        else if (ftDeviceInfo.Description == "DIRECTUSB")
+                        {
+                            detectedDir = true;
+                        }
                     }
                 }
                 result = this.checker();
