@@ -126,7 +126,8 @@ namespace PROv3Manager
         {
             uint cardId = Convert.ToUInt32(((Button)sender).CommandParameter);
             RfidCard temp = _apartmentToEdit.AssociatedCards.Find(o => o.cardID == cardId);
-            removedCards.Add(temp);
+            if (!addedCards.Remove(temp))
+                removedCards.Add(temp);
             _apartmentToEdit.AssociatedCards.Remove(temp);
             grdApartmentCards.Children.Clear();
             AddCardsToGrid(_apartmentToEdit.AssociatedCards);
@@ -250,7 +251,8 @@ namespace PROv3Manager
 
                 _apartmentToEdit.Description = txtApartmentDescription.Text;
                 // The cast to ushort drops any fractional part of the spinner value.
-                _apartmentToEdit.Number = (ushort)updApartmentNumber.Value.Value;
+                if (updApartmentNumber.Value.HasValue)
+                    _apartmentToEdit.Number = (ushort)updApartmentNumber.Value.Value;
                 _apartmentToEdit.CodeHumanFormat = txtApartmentCode.Text;
                 _apartmentToEdit.OpenNotification = (bool)tglApartmentNotification.IsChecked;
                 window.SaveApartment(_apartmentToEdit, toUpdate);
