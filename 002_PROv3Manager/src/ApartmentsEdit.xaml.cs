@@ -229,7 +229,10 @@ namespace PROv3Manager
             }
             foreach (RfidCard card in removedCards)
             {
-                _apartmentToEdit.AssociatedCards.Add(card);
+                if (!addedCards.Contains(card))
+                {
+                    _apartmentToEdit.AssociatedCards.Add(card);
+                }
             }
             try
             {
@@ -264,9 +267,9 @@ namespace PROv3Manager
                 else
                 {
                     List<ApartmentEntry> list = win.panels.panelApartments.dgdApartments.Items.Cast<ApartmentEntry>().ToList();
-                    // Value is a nullable double limited to 0–65535 in XAML. The cast throws if it
-                    // is null.
-                    ushort currentApartmentNumber = (ushort)updApartmentNumber.Value;
+                    // Value is a nullable double limited to 0–65535 in XAML. A cleared spinner
+                    // keeps the entry's number.
+                    ushort currentApartmentNumber = (ushort)(updApartmentNumber.Value ?? _apartmentToEdit.Number);
                     if (list.Find(x => x.Number == currentApartmentNumber) != null)
                     {
                         if (_apartmentToEdit.Number != currentApartmentNumber || _apartmentToEdit.Description == null)
@@ -281,7 +284,7 @@ namespace PROv3Manager
                                 isAdded = false;
                             }
 
-                            if (_apartmentToEdit.Number != (ushort)updApartmentNumber.Value)
+                            if (_apartmentToEdit.Number != currentApartmentNumber)
                             {
                                 isApartmentEdited = true;
                             }
@@ -299,7 +302,7 @@ namespace PROv3Manager
                             // The edit checks above must run before these writes, because they
                             // compare against the entry's old values.
                             _apartmentToEdit.Description = txtApartmentDescription.Text;
-                            _apartmentToEdit.Number = (ushort)updApartmentNumber.Value;
+                            _apartmentToEdit.Number = currentApartmentNumber;
                             _apartmentToEdit.CodeHumanFormat = txtApartmentCode.Text;
                             _apartmentToEdit.OpenNotification = tglApartmentNotification.IsOn;
 
@@ -315,7 +318,7 @@ namespace PROv3Manager
                             isAdded = false;
                         }
 
-                        if (_apartmentToEdit.Number != (ushort)updApartmentNumber.Value)
+                        if (_apartmentToEdit.Number != currentApartmentNumber)
                         {
                             isApartmentEdited = true;
                         }
@@ -331,7 +334,7 @@ namespace PROv3Manager
                         }
 
                         _apartmentToEdit.Description = txtApartmentDescription.Text;
-                        _apartmentToEdit.Number = (ushort)updApartmentNumber.Value;
+                        _apartmentToEdit.Number = currentApartmentNumber;
                         _apartmentToEdit.CodeHumanFormat = txtApartmentCode.Text;
                         _apartmentToEdit.OpenNotification = tglApartmentNotification.IsOn;
 
