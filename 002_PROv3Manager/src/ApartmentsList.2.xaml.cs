@@ -169,7 +169,7 @@ namespace PROv3Manager
                 {
                     ProV3PanelClass pm_myData = (ProV3PanelClass)myData.SelectedItem;
                     ProV3DeviceClass pm_pv3d = pm_myData;
-                    if (!pm_pv3d.FlagUnlock)
+                    if (pm_pv3d.FlagUnlock)
                     {
                         window.setPanelSettings(pm_myData);
                     }
