@@ -29,9 +29,13 @@ namespace PROv3Manager
             // An empty field keeps the password the device already holds.
             if (!string.IsNullOrEmpty(pwdManagementPassword.Text))
             {
-                // Only digits reach this box, but a value above 65535 throws OverflowException
+                // Only typed digits are filtered; a value above 65535 or pasted text stops
                 // here, before the read starts.
-                s.PasswordToUnlock = Convert.ToUInt16(pwdManagementPassword.Text);
+                if (!ushort.TryParse(pwdManagementPassword.Text, out _result))
+                {
+                    return;
+                }
+                s.PasswordToUnlock = _result;
             }
             MainWindow m = (MainWindow)Window.GetWindow(this);
             m.pass = s.PasswordToUnlock;
