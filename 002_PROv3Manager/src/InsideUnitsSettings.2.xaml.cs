@@ -99,6 +99,13 @@ namespace PROv3Manager
 
         private void setUMpro4Data(ProV3UMpro4Class umpro4)
         {
+            tsConfigDipswitch.IsEnabled = true;
+            txtNewAdministratorPassword.IsEnabled = true;
+            tglAbilityToAutoOpening.IsEnabled = true;
+            tglAbilityToPreview.IsEnabled = true;
+            tglEnableAutoOpening.IsEnabled = true;
+            tglEnablePreview.IsEnabled = true;
+            tglEnableAutoCallEnd.IsEnabled = true;
             setIntercomNew(umpro4.IntercomNew);
             setAbilityOpening(umpro4.AbilityToAutoOpening);
             setAbilityPreview(umpro4.AbilityToPreview);
@@ -132,8 +139,7 @@ namespace PROv3Manager
         private void setXPro800Data(ProV3xPro800Class xpro800)
         {
             // xPro800 and xPro801 go through setMpro7Data, but the firmware check inside it runs
-            // only for Mpro7, so these models keep whatever IsEnabled state the controls already
-            // had.
+            // only for Mpro7, so these models keep the IsEnabled state set by setUMpro4Data.
             setMpro7Data(xpro800);
 
             if (xpro800.ActiveF2Time == 0)
@@ -479,14 +485,15 @@ namespace PROv3Manager
 
         private void TxtNewAdministratorPassword_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Only a full four-digit entry is stored; shorter text is ignored. PreviewTextInput
-            // allows digits only, so "0042" converts to 42 and fits in a UInt16.
-            if (txtNewAdministratorPassword.Text.Length == 4)
+            // Only a full four-digit entry is stored; shorter text is ignored. Text that does not
+            // parse, such as pasted non-digits, is ignored; "0042" converts to 42 and fits in a UInt16.
+            ushort password;
+            if (txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(txtNewAdministratorPassword.Text, out password))
             {
                 // The password goes to the grid's selected item, not currentDevice, so both must
                 // refer to the same unit.
                 MainWindow mw = (MainWindow)Window.GetWindow(this);
-                ((ProV3DeviceClass)mw.insideUnits.dgdInsideUnits.SelectedItem).Password = Convert.ToUInt16(txtNewAdministratorPassword.Text);
+                ((ProV3DeviceClass)mw.insideUnits.dgdInsideUnits.SelectedItem).Password = password;
             }
         }
 

@@ -96,6 +96,13 @@ namespace PROv3Manager
 
   private void setUMpro4Data(ProV3UMpro4Class umpro4)
   {
+   this.tsConfigDipswitch.IsEnabled = true;
+   this.txtNewAdministratorPassword.IsEnabled = true;
+   this.tglAbilityToAutoOpening.IsEnabled = true;
+   this.tglAbilityToPreview.IsEnabled = true;
+   this.tglEnableAutoOpening.IsEnabled = true;
+   this.tglEnablePreview.IsEnabled = true;
+   this.tglEnableAutoCallEnd.IsEnabled = true;
    this.setIntercomNew(umpro4.IntercomNew);
    this.setAbilityOpening(umpro4.AbilityToAutoOpening);
    this.setAbilityPreview(umpro4.AbilityToPreview);
@@ -123,8 +130,8 @@ namespace PROv3Manager
     Version firmwareVersion = Version.Parse(mpro7.SoftVerString);
     if (mpro7.SoftVer != 0)
     {
-     // Only eDT_MPRO7 with a non-zero SoftVer gets firmware gating. Other models keep whatever
-     // IsEnabled state the earlier setters left.
+     // Only eDT_MPRO7 with a non-zero SoftVer gets firmware gating. Other models keep the
+     // IsEnabled state set by setUMpro4Data.
      SetInterfaceToFirmware(firmwareVersion);
     }
    }
