@@ -61,6 +61,9 @@ namespace PROv3Manager
                     selectedDevice = (ProV3DeviceClass)devices.dgdDevices.SelectedItem;
                 }
 
+                if (selectedDevice == null && ProgressAlert.IsOpen)
+                    await ProgressAlert.CloseAsync();
+
                 if (selectedDevice != null)
                 {
                     // The tick here marks that a device was selected. The settings-read icon below
@@ -417,9 +420,15 @@ namespace PROv3Manager
                             ProV3IoMiniClass _tmpProIO = new ProV3IoMiniClass();
                             _tmpProIO.AdoptDevice(_proIO);
                             // The password is parsed from the management password box.
-                            // Convert.ToUInt16 throws for text that is not a number or is above
-                            // 65535.
-                            _tmpProIO.PasswordToUnlock = Convert.ToUInt16(devices.pwdManagementPassword.Text);
+                            // Text that is not a number or is above 65535 leaves the module
+                            // listed but unread.
+                            ushort mgmtPass;
+                            if (!ushort.TryParse(devices.pwdManagementPassword.Text, out mgmtPass))
+                            {
+                                _io60List.Add(_tmpProIO);
+                                continue;
+                            }
+                            _tmpProIO.PasswordToUnlock = mgmtPass;
 
                             CommunicationClass.eCommExaminationStatus status = communicator.UnlockProV3Device(ref hwSender, ref _tmpProIO);
                             // The module is listed even when unlocking fails, so unread modules
@@ -506,7 +515,13 @@ namespace PROv3Manager
                             // the one to edit.
                             _videoSw2MiniToEdit = _tmpVideoSw2Mini;
                             // Same ushort parse as for I/O modules, so the same input rules apply.
-                            _videoSw2MiniToEdit.PasswordToUnlock = Convert.ToUInt16(devices.pwdManagementPassword.Text);
+                            ushort mgmtPass;
+                            if (!ushort.TryParse(devices.pwdManagementPassword.Text, out mgmtPass))
+                            {
+                                _videoSw2List.Add(_tmpVideoSw2Mini);
+                                continue;
+                            }
+                            _videoSw2MiniToEdit.PasswordToUnlock = mgmtPass;
 
                             // Added before unlocking, so switches that fail to unlock still
                             // appear.
@@ -814,7 +829,7 @@ namespace PROv3Manager
                             _moduloToEdit.PasswordToUnlock = pass;
 
                             //Desbloqueando
-                            if (CommunicationClass.eCommExaminationStatus.eCommUnlocked == communicator.UnlockProV3Device(ref hwSender, _moduloToEdit))
+                            if (CommunicationClass.eCommExaminationStatus.eCommUnlocked == communicator.UnlockProV3Device(ref hwSender, ref _moduloToEdit))
                             {
                                 //Leyendo
                                 CommunicationClass.eCommExaminationStatus e = communicator.ExamineProV3Device(ref hwSender, ref _moduloToEdit);
@@ -1032,7 +1047,13 @@ namespace PROv3Manager
                             // reading.
                             _tmpMultigate.DevType = selectedDevice.DevType;
                             // Same ushort parse of the password box as for I/O modules.
-                            _tmpMultigate.PasswordToUnlock = Convert.ToUInt16(devices.pwdManagementPassword.Text);
+                            ushort mgmtPass;
+                            if (!ushort.TryParse(devices.pwdManagementPassword.Text, out mgmtPass))
+                            {
+                                _multigateList.Add(_tmpMultigate);
+                                continue;
+                            }
+                            _tmpMultigate.PasswordToUnlock = mgmtPass;
                             CommunicationClass.eCommExaminationStatus status = communicator.UnlockProV3Device(ref hwSender, ref _tmpMultigate);
 
                             // Listed even when unlocking fails.

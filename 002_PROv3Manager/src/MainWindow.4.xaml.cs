@@ -59,8 +59,13 @@ namespace PROv3Manager
                 else if (_lastProUsbStatus || _lastProUsbSTStatus || _lastDirectUsbStatus)
                 {
                     // On the other interfaces the device is the row selected in the devices grid.
-                    // With no row selected, the value is null and nothing below runs.
+                    // With no row selected, the value is null, the progress dialog is closed and
+                    // nothing else below runs.
                     selectedDevice = (ProV3DeviceClass)devices.dgdDevices.SelectedItem;
+                }
+                if (selectedDevice == null && ProgressAlert.IsOpen)
+                {
+                    await ProgressAlert.CloseAsync();
                 }
                 if (selectedDevice != null)
                 {
