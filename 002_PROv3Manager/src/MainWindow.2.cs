@@ -457,6 +457,8 @@ namespace PROv3Manager
                 md5 = description.ChildNodes[2].FirstChild.Value;
             }
 
+            reader.Close();
+
             Version newVersionAsVersion = new Version(newVersion);
             Boolean versionChanged = false;
 
