@@ -82,6 +82,9 @@ namespace PROv3Manager
             catch (Exception exc)
             {
                 SaveToLog(exc);
+                dashboard.imgSettingsSaved.Visibility = Visibility.Visible;
+                dashboard.prgSettingsSaved.IsActive = false;
+                DialogManager.ShowMessageAsync(this, (string)Resources["msgTitle8"], (string)Resources["msgMessage8"], MessageDialogStyle.Affirmative, null);
             }
         }
 
@@ -232,9 +235,10 @@ namespace PROv3Manager
                 }
                 catch (Exception exc)
                 {
-                    // A write that throws is only logged, and the loop goes on with the next
-                    // panel.
+                    // A write that throws is logged and counted as failed, and the loop goes on
+                    // with the next panel.
                     SaveToLog(exc);
+                    flagOk = false;
                 }
             }
             if (flagOk)
@@ -372,6 +376,7 @@ namespace PROv3Manager
                     catch (Exception exc)
                     {
                         SaveToLog(exc);
+                        deviceSavingResult = false;
                     }
                     if (deviceSavingResult == false)
                     {
@@ -435,6 +440,7 @@ namespace PROv3Manager
                 catch (Exception exc)
                 {
                     SaveToLog(exc);
+                    flagOk = false;
                 }
             }
             if (flagOk)
@@ -492,13 +498,14 @@ namespace PROv3Manager
                 //send the device....
                 try
                 {
-                    // The result is kept in deviceSavingResult because a throw skips this
-                    // assignment and is only logged.
+                    // The result is kept in deviceSavingResult. A throw skips this assignment,
+                    // is logged, and the result is then set to false.
                     deviceSavingResult = communicator.WriteDevice(device, ref hwSender, ref hwChecker);
                 }
                 catch (Exception exc)
                 {
                     SaveToLog(exc);
+                    deviceSavingResult = false;
                 }
                 if (deviceSavingResult == false)
                 {
@@ -560,6 +567,7 @@ namespace PROv3Manager
                 catch (Exception exc)
                 {
                     SaveToLog(exc);
+                    deviceSavingResult = false;
                 }
                 if (deviceSavingResult == false)
                 {
@@ -632,6 +640,7 @@ namespace PROv3Manager
                 catch (Exception exc)
                 {
                     SaveToLog(exc);
+                    deviceSavingResult = false;
                 }
                 if (deviceSavingResult == false)
                 {
