@@ -36,11 +36,12 @@ namespace PROv3Manager
             foreach (ProV3IoMiniClass io60 in _io60List)
             {
                 // The text does not change inside the loop, so a wrong length returns on the first
-                // device, before anything is written. Only the length is checked; four digits give
-                // at most 9999, which fits a UInt16 (max 65535).
-                if (proIO.proIOSettings.txtNewAdministratorPassword.Text.Length == 4)
+                // device, before anything is written. The length is checked and the text must parse
+                // as a number; four digits give at most 9999, which fits a UInt16 (max 65535).
+                UInt16 newPassword;
+                if (proIO.proIOSettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(proIO.proIOSettings.txtNewAdministratorPassword.Text, out newPassword))
                 {
-                    io60.Password = Convert.ToUInt16(proIO.proIOSettings.txtNewAdministratorPassword.Text);
+                    io60.Password = newPassword;
                 }
                 else
                 {
@@ -56,6 +57,7 @@ namespace PROv3Manager
                 }
                 catch (Exception e)
                 {
+                    enabled = false;
                     this.SaveToLog(e);
                 }
 
@@ -402,11 +404,13 @@ namespace PROv3Manager
                 try
                 {
                     // To read a file
-                    StreamReader myReader = new StreamReader(filePath);
-                    // Same rule as the file load: the list is replaced only on success, and the
-                    // awaited error dialog is followed by a return.
-                    _apartmentList = (List<ApartmentEntry>)mySerializer.Deserialize(CreateSafeXmlReader(myReader));
-                    myReader.Close();
+                    using (StreamReader myReader = new StreamReader(filePath))
+                    {
+                        // Same rule as the file load: the list is replaced only on success, and the
+                        // awaited error dialog is followed by a return.
+                        _apartmentList = (List<ApartmentEntry>)mySerializer.Deserialize(CreateSafeXmlReader(myReader));
+                        myReader.Close();
+                    }
                 }
                 catch
                 {
@@ -663,9 +667,11 @@ namespace PROv3Manager
                 try
                 {
                     // To read a file
-                    StreamReader myReader = new StreamReader(filePath);
-                    _monitorEntrys = (List<MonitorEntry>)mpro7SerializerInstance.Deserialize(CreateSafeXmlReader(myReader));
-                    myReader.Close();
+                    using (StreamReader myReader = new StreamReader(filePath))
+                    {
+                        _monitorEntrys = (List<MonitorEntry>)mpro7SerializerInstance.Deserialize(CreateSafeXmlReader(myReader));
+                        myReader.Close();
+                    }
                 }
                 catch { DialogManager.ShowMessageAsync(this, (String)Resources["msgTitle23"], (String)Resources["msgMessage23"], MessageDialogStyle.Affirmative); return; }
 
