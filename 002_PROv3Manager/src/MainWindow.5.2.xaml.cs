@@ -722,9 +722,9 @@ namespace PROv3Manager
         {
             //Meldung nur anzeigen, wenn aktuell etwas bearbeitet wird
             var overwriteConfirmed = true;
-            // The prompt checks _monitorList, while the load replaces _umproEntrys and the grid is
-            // bound to _umproList.
-            if (_monitorList.Count != 0)
+            // The prompt checks _umproList, the list the grid is bound to, while the load replaces
+            // _umproEntrys.
+            if (_umproList.Count != 0)
             {
                 var window = (MainWindow)GetWindow(this);
                 MetroDialogSettings settings = new MetroDialogSettings()
