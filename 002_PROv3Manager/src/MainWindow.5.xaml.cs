@@ -451,7 +451,8 @@ namespace PROv3Manager
                 _apartmentList.Add(tempEntry);
 
                 //Get cards in panel
-                _apartmentList.Clear();
+                // Apartment 0 is kept only when the loop below does not read it again.
+                _apartmentList.RemoveAll(result => result.Number != 0 || from == 0);
                 int numberOfRead = 0;
                 // The range is half-open: from=1, to=101 reads apartments 1..100. When to <= from
                 // nothing is read, and the progress division below never runs.
@@ -606,45 +607,65 @@ namespace PROv3Manager
                 });
                 // The sequence is: lock code change on, remove all cards, write administration
                 // cards (apartment 0), remove each apartment's list in FromApto..ToApto-1, write
-                // every non-zero apartment, then lock code change off. The unlock runs only if
-                // every earlier step returns without throwing.
-                communicator.LockCodeChange(ref hwSender, true, _devicesForFirmwareUpdateList, _panelToEdit);
-                communicator.ApartmentClear(ref _panelToEdit, ref hwSender, ref hwChecker);
-                // Apartment 0 carries the administration cards and is written first. The loop
-                // below skips it.
-                ApartmentEntry apartmentWithAdministrate = apartmentsToWrite.Find(result => result.Number == 0);
-                if (apartmentWithAdministrate != null)
+                // every non-zero apartment, then lock code change off. If a step throws, the error
+                // is logged and the unlock is still attempted.
+                try
                 {
-                    communicator.ApartmentWrite(apartmentWithAdministrate, ref _panelToEdit, ref hwSender, ref hwChecker, isPanelZS);
-                }
-                for (int i = hwSender.FromApto; i < hwSender.ToApto; i++)
-                {
-                    // Dispatcher.Invoke is synchronous, so the captured i is still the current
-                    // value. Example: FromApto 1 and ToApto 101 give 0.01 on the first pass and
-                    // 0.99 on the last.
-                    Dispatcher.Invoke(new Action(() => { ProgressAlert.SetProgress(i / (double)(hwSender.ToApto - hwSender.FromApto)); }));
-                    communicator.CardListRemove(ref _panelToEdit, ref hwSender, ref hwChecker, Convert.ToUInt16(i), isPanelZS);
-                    // Cancel only stops the removal loop. The apartment writes and the unlock
-                    // below still run.
-                    if (ProgressAlert.IsCanceled)
+                    communicator.LockCodeChange(ref hwSender, true, _devicesForFirmwareUpdateList, _panelToEdit);
+                    communicator.ApartmentClear(ref _panelToEdit, ref hwSender, ref hwChecker);
+                    // Apartment 0 carries the administration cards and is written first. The loop
+                    // below skips it.
+                    ApartmentEntry apartmentWithAdministrate = apartmentsToWrite.Find(result => result.Number == 0);
+                    if (apartmentWithAdministrate != null)
                     {
-                        break;
+                        communicator.ApartmentWrite(apartmentWithAdministrate, ref _panelToEdit, ref hwSender, ref hwChecker, isPanelZS);
                     }
-                }
-                foreach (ApartmentEntry tempEntry in apartmentsToWrite)
-                {
-                    if (tempEntry.Number != 0)
+                    for (int i = hwSender.FromApto; i < hwSender.ToApto; i++)
                     {
-                        communicator.ApartmentWrite(tempEntry, ref _panelToEdit, ref hwSender, ref hwChecker, isPanelZS);
+                        // Dispatcher.Invoke is synchronous, so the captured i is still the current
+                        // value. Example: FromApto 1 and ToApto 101 give 0.01 on the first pass and
+                        // 1.0 on the last.
+                        Dispatcher.Invoke(new Action(() => { ProgressAlert.SetProgress(i / (double)(hwSender.ToApto - hwSender.FromApto)); }));
+                        communicator.CardListRemove(ref _panelToEdit, ref hwSender, ref hwChecker, Convert.ToUInt16(i), isPanelZS);
+                        // Cancel only stops the removal loop. The apartment writes and the unlock
+                        // below still run.
+                        if (ProgressAlert.IsCanceled)
+                        {
+                            break;
+                        }
                     }
-                }
+                    foreach (ApartmentEntry tempEntry in apartmentsToWrite)
+                    {
+                        if (tempEntry.Number != 0)
+                        {
+                            communicator.ApartmentWrite(tempEntry, ref _panelToEdit, ref hwSender, ref hwChecker, isPanelZS);
+                        }
+                    }
 
-                Dispatcher.Invoke(new Action(() => { ProgressAlert.SetProgress(1.0); }));
-                communicator.LockCodeChange(ref hwSender, false, _devicesForFirmwareUpdateList, _panelToEdit);
-                isSuccess = true;
+                    Dispatcher.Invoke(new Action(() => { ProgressAlert.SetProgress(1.0); }));
+                    communicator.LockCodeChange(ref hwSender, false, _devicesForFirmwareUpdateList, _panelToEdit);
+                    isSuccess = true;
+                }
+                catch (Exception ex)
+                {
+                    SaveToLog(ex);
+                    try
+                    {
+                        communicator.LockCodeChange(ref hwSender, false, _devicesForFirmwareUpdateList, _panelToEdit);
+                    }
+                    catch (Exception unlockEx)
+                    {
+                        SaveToLog(unlockEx);
+                    }
+                }
 
             });
             timerBlock = false;
+            if (ProgressAlert.IsOpen)
+            {
+                await ProgressAlert.CloseAsync();
+            }
+            Mouse.OverrideCursor = null;
             if (isSuccess)
             {
                 await this.ShowMessageAsync((string)base.Resources["msgTitle6"], (string)base.Resources["msgMessage6"]);
