@@ -11,7 +11,7 @@ namespace PROv3Manager {
         /// before is discarded.
         /// </summary>
         public void AddMonitor() {
-            _monitorEntrys.Clear();
+            System.Collections.Generic.List<PROv3Libraries.MonitorEntry> newEntrys = new System.Collections.Generic.List<PROv3Libraries.MonitorEntry>();
             
             foreach (PROv3Libraries.ProV3Mpro7Class mpro in _monitorList) {
                 PROv3Libraries.MonitorEntry item = new PROv3Libraries.MonitorEntry(mpro);
@@ -20,6 +20,11 @@ namespace PROv3Manager {
                 // an empty box, and OverflowException above 65535. The same password is given to
                 // every entry.
                 item.Password = System.Convert.ToUInt16(passwordString);
+                newEntrys.Add(item);
+            }
+            
+            _monitorEntrys.Clear();
+            foreach (PROv3Libraries.MonitorEntry item in newEntrys) {
                 _monitorEntrys.Add(item);
             }
         }
@@ -357,19 +362,19 @@ namespace PROv3Manager {
                 communicator.OpenTunnel(ref hwSender);
             }
             
-            System.Threading.Thread thread = new System.Threading.Thread(this.FirmwareSendingThread);
-            thread.Start();
+            System.Threading.Tasks.Task thread = System.Threading.Tasks.Task.Run(new System.Action(this.FirmwareSendingThread));
             
             // The dialog is updated from this worker thread every 500 ms until the sending thread
             // ends. The ratio is blocks sent over blocks in the file, so 30 of 120 gives 0.25. If
             // the file holds zero blocks, the double division gives NaN or infinity instead of
             // throwing.
-            while (thread.IsAlive) {
+            while (!thread.IsCompleted) {
                 ratio = (System.Convert.ToDouble(firmwareUpdater.numberOfSendedBlocks)
                             / System.Convert.ToDouble(firmwareUpdater.numberOfBlocksInFile));
                 ProgressAlert.SetProgress(ratio);
                 System.Threading.Thread.Sleep(500);
             }
+            thread.Wait();
         }
         
         /// <summary>
