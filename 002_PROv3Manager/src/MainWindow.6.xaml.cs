@@ -170,11 +170,12 @@ namespace PROv3Manager
             MainWindow _wnd = (MainWindow)Window.GetWindow(this);
             PanelSettings _panSet = new PanelSettings();
 
-            // Length 4 is the only check before parsing; the password is stored as a UInt16, so
-            // "0042" becomes 42.
-            if (panels.panelsettings.txtNewAdministratorPassword.Text.Length == 4)
+            // The text must be four characters that parse as a number; the password is stored as
+            // a UInt16, so "0042" becomes 42.
+            ushort newPassword;
+            if (panels.panelsettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(panels.panelsettings.txtNewAdministratorPassword.Text, out newPassword))
             {
-                _panelToEdit.Password = Convert.ToUInt16(panels.panelsettings.txtNewAdministratorPassword.Text);
+                _panelToEdit.Password = newPassword;
             }
             else
             {
@@ -206,9 +207,10 @@ namespace PROv3Manager
         public void ProgramProIOSettings()
         {
             MainWindow _wnd = (MainWindow)Window.GetWindow(this);
-            if (modules.proIOSettings.txtNewAdministratorPassword.Text.Length == 4)
+            ushort newPassword;
+            if (modules.proIOSettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(modules.proIOSettings.txtNewAdministratorPassword.Text, out newPassword))
             {
-                _ioMiniToEdit.Password = Convert.ToUInt16(modules.proIOSettings.txtNewAdministratorPassword.Text);
+                _ioMiniToEdit.Password = newPassword;
             }
             else
             {
@@ -245,9 +247,10 @@ namespace PROv3Manager
         {
             MainWindow _wnd = (MainWindow)Window.GetWindow(this);
 
-            if (modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text.Length == 4)
+            ushort newPassword;
+            if (modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text, out newPassword))
             {
-                _videoSw2MiniToEdit.Password = Convert.ToUInt16(modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text);
+                _videoSw2MiniToEdit.Password = newPassword;
             }
             else
             {
@@ -300,9 +303,10 @@ namespace PROv3Manager
 
                 // The text box does not change inside the loop, so if its length is wrong this
                 // branch returns on the first panel, before any write.
-                if (panels.panelsettings.txtNewAdministratorPassword.Text.Length == 4)
+                ushort newPassword;
+                if (panels.panelsettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(panels.panelsettings.txtNewAdministratorPassword.Text, out newPassword))
                 {
-                    _tempDevice.Password = Convert.ToUInt16(panels.panelsettings.txtNewAdministratorPassword.Text);
+                    _tempDevice.Password = newPassword;
                 }
                 else
                 {
@@ -317,6 +321,7 @@ namespace PROv3Manager
                 catch (Exception x)
                 {
                     SaveToLog(x);
+                    _res = false;
                 }
             }
 
@@ -379,11 +384,12 @@ namespace PROv3Manager
                     break;
             }
 
-            // Only the length is checked here; Convert.ToUInt16 parses the text, so "0123" is
-            // stored as 123.
-            if(sPassword.Length == 4)
+            // The text must be four characters that parse as a number, so "0123" is stored as
+            // 123.
+            ushort newPassword;
+            if (sPassword.Length == 4 && UInt16.TryParse(sPassword, out newPassword))
             {
-                device.Password = Convert.ToUInt16(sPassword);
+                device.Password = newPassword;
                 result = true;
             }                
             else
@@ -632,9 +638,10 @@ namespace PROv3Manager
                 numOfUpdateAttempts++;
                 // The text is read again for each panel but does not change, so a wrong length
                 // returns before the first write.
-                if (panels.panelsettings.txtNewAdministratorPassword.Text.Length == 4)
+                ushort newPassword;
+                if (panels.panelsettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(panels.panelsettings.txtNewAdministratorPassword.Text, out newPassword))
                 {
-                    _tempDevice.Password = Convert.ToUInt16(panels.panelsettings.txtNewAdministratorPassword.Text);
+                    _tempDevice.Password = newPassword;
                 }
                 else
                 {
@@ -649,6 +656,7 @@ namespace PROv3Manager
                 catch (Exception x)
                 {
                     SaveToLog(x);
+                    _res = false;
                 }
             }
 
