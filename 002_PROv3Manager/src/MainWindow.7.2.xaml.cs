@@ -514,10 +514,11 @@ namespace PROv3Manager
         /// </summary>
         private async Task WriteApartments(List<ApartmentEntry> apartmentsToWrite)
         {
+            bool     isSuccess = false;
             try
             {
                 bool     isPanelZS = false;
-                bool     isSuccess = false;
+                isSuccess = false;
 
                 this.timerBlock = true;
 
