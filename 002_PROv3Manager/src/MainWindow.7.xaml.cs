@@ -43,14 +43,14 @@ namespace PROv3Manager
             foreach (ProV3VideoSw2Mini device in modules.videoSW2MiniSettings.dgdVideoSW2Mini.SelectedItems.Cast<ProV3VideoSw2Mini>().ToList())
             {
                 // check password and set it to the device
-                if (modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text.Length == 4)
-                { device.Password = Convert.ToUInt16(modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text); }
+                ushort newPassword;
+                if (modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text, out newPassword))
+                { device.Password = newPassword; }
                 else
                 {
                     // The password text does not change inside the loop, so a wrong length always
-                    // stops the run on the first device, before anything is written. Only the
-                    // length is checked. Convert.ToUInt16 throws on text that is not a number, and
-                    // that call is outside the try. Four digits fit in a UInt16: "9999" gives
+                    // stops the run on the first device, before anything is written. Text that is
+                    // not a number also stops the run here. Four digits fit in a UInt16: "9999" gives
                     // 9999, below 65535.
                     DialogManager.ShowMessageAsync(this, (string)this.Resources["msgWrongNewPasswordMessage_caption"], (string)this.Resources["msgWrongNewPasswordMessage"]);
                     return;
@@ -70,7 +70,7 @@ namespace PROv3Manager
                 {
                     communicationResult = communicator.WriteDevice(device, ref hwSender, ref hwChecker);
                 }
-                catch (Exception ex) { SaveToLog(ex); }
+                catch (Exception ex) { SaveToLog(ex); communicationResult = false; }
 
                 // One failed device marks the whole run as failed, and the loop still goes on to
                 // the remaining devices.
@@ -112,8 +112,9 @@ namespace PROv3Manager
             foreach (ProV3VideoSw2Mini device in _videoSw2List)
             {
                 // check password and set it to the device
-                if (modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text.Length == 4)
-                { device.Password = Convert.ToUInt16(modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text); }
+                ushort newPassword;
+                if (modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text, out newPassword))
+                { device.Password = newPassword; }
                 else
                 {
                     DialogManager.ShowMessageAsync(this, (string)this.Resources["msgWrongNewPasswordMessage_caption"], (string)this.Resources["msgWrongNewPasswordMessage"]);
@@ -127,7 +128,7 @@ namespace PROv3Manager
                 {
                     communicationResult = communicator.WriteDevice(device, ref hwSender, ref hwChecker);
                 }
-                catch (Exception ex) { SaveToLog(ex); }
+                catch (Exception ex) { SaveToLog(ex); communicationResult = false; }
 
 
                 if (!communicationResult)
@@ -163,8 +164,9 @@ namespace PROv3Manager
             foreach (ProV3IoMiniClass device in modules.proIOSettings.dgdProIOs.SelectedItems.Cast<ProV3IoMiniClass>().ToList())
             {
                 // check password and set it to the device
-                if (modules.proIOSettings.txtNewAdministratorPassword.Text.Length == 4)
-                { device.Password = Convert.ToUInt16(modules.proIOSettings.txtNewAdministratorPassword.Text); }
+                ushort newPassword;
+                if (modules.proIOSettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(modules.proIOSettings.txtNewAdministratorPassword.Text, out newPassword))
+                { device.Password = newPassword; }
                 else
                 {
                     DialogManager.ShowMessageAsync(this, (string)this.Resources["msgWrongNewPasswordMessage_caption"], (string)this.Resources["msgWrongNewPasswordMessage"]);
@@ -189,7 +191,7 @@ namespace PROv3Manager
                 {
                     communicationResult = communicator.WriteDevice(device, ref hwSender, ref hwChecker);
                 }
-                catch (Exception ex) { SaveToLog(ex); }
+                catch (Exception ex) { SaveToLog(ex); communicationResult = false; }
 
                 if (!communicationResult)
                 { responseOkSummary = false; }
@@ -224,8 +226,9 @@ namespace PROv3Manager
             foreach (ProV3IoMiniClass device in _io60List)
             {
                 // check password and set it to the device
-                if (modules.proIOSettings.txtNewAdministratorPassword.Text.Length == 4)
-                { device.Password = Convert.ToUInt16(modules.proIOSettings.txtNewAdministratorPassword.Text); }
+                ushort newPassword;
+                if (modules.proIOSettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(modules.proIOSettings.txtNewAdministratorPassword.Text, out newPassword))
+                { device.Password = newPassword; }
                 else
                 {
                     DialogManager.ShowMessageAsync(this, (string)this.Resources["msgWrongNewPasswordMessage_caption"], (string)this.Resources["msgWrongNewPasswordMessage"]);
@@ -239,7 +242,7 @@ namespace PROv3Manager
                 {
                     communicationResult = (communicator.WriteDevice(device, ref hwSender, ref hwChecker));
                 }
-                catch (Exception ex) { SaveToLog(ex); }
+                catch (Exception ex) { SaveToLog(ex); communicationResult = false; }
 
                 if (!communicationResult)
                 { responseOkSummary = false; }
@@ -567,9 +570,10 @@ namespace PROv3Manager
                 XmlSerializer x = new XmlSerializer(typeof(List<ApartmentEntry>));
                 try
                 {
-                    TextReader reader = new StreamReader(tempFilePath);
-                    _apartmentList = (List<ApartmentEntry>)x.Deserialize(reader);
-                    reader.Close();
+                    using (TextReader reader = new StreamReader(tempFilePath))
+                    {
+                        _apartmentList = (List<ApartmentEntry>)x.Deserialize(reader);
+                    }
                 }
                 catch {
                     // Here the error dialog is awaited before returning. The list and the grid
