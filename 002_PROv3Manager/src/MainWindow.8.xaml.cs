@@ -202,7 +202,7 @@ namespace PROv3Manager {
                     AnimateShow = true,
                     AnimateHide = true
                 };
-                if (await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(parentWindow, (string)base.Resources["msgTitleMonitorsLoad"], (string)base.Resources["msgMessageMonitorsLoad"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, settings) != MahApps.Metro.Controls.Dialogs.MessageDialogResult.Affirmative) {
+                if (await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(parentWindow, (string)base.Resources["msgTitleMonitorsLoad"], (string)base.Resources["msgMessageMonitorsLoad"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.AffirmativeAndNegative, settings) != MahApps.Metro.Controls.Dialogs.MessageDialogResult.Affirmative) {
                     isOverwriteConfirmed = false;
                 }
             }
@@ -213,12 +213,12 @@ namespace PROv3Manager {
                     // This reads the fixed temp.xml under folderPath, the same path the cloud
                     // saves write. Nothing in this method fetches from the cloud, so that file
                     // must already hold the content to load.
-                    System.IO.TextReader textReader = new System.IO.StreamReader(path);
-                    // The deserialized list replaces _monitorEntrys outright. The file must hold a
-                    // List<MonitorEntry> as written by SaveMonitorsToCloud, not a single entry
-                    // from a local save.
-                    _monitorEntrys = (System.Collections.Generic.List<PROv3Libraries.MonitorEntry>)xmlSerializer.Deserialize(textReader);
-                    textReader.Close();
+                    using (System.IO.TextReader textReader = new System.IO.StreamReader(path)) {
+                        // The deserialized list replaces _monitorEntrys outright. The file must hold a
+                        // List<MonitorEntry> as written by SaveMonitorsToCloud, not a single entry
+                        // from a local save.
+                        _monitorEntrys = (System.Collections.Generic.List<PROv3Libraries.MonitorEntry>)xmlSerializer.Deserialize(textReader);
+                    }
                 }
                 catch {
                     MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(this, (string)base.Resources["msgTitle23"], (string)base.Resources["msgMessage23"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, null);
@@ -293,7 +293,7 @@ namespace PROv3Manager {
                         AnimateShow = true,
                         AnimateHide = true
                     };
-                    if (await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(parentWindow, (string)base.Resources["msgTitleVideoSW2sLoad"], (string)base.Resources["msgMessageVideoSW2sLoad"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, settings) != MahApps.Metro.Controls.Dialogs.MessageDialogResult.Affirmative) {
+                    if (await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(parentWindow, (string)base.Resources["msgTitleVideoSW2sLoad"], (string)base.Resources["msgMessageVideoSW2sLoad"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.AffirmativeAndNegative, settings) != MahApps.Metro.Controls.Dialogs.MessageDialogResult.Affirmative) {
                         isOverwriteConfirmed = false;
                     }
                 }
@@ -312,16 +312,17 @@ namespace PROv3Manager {
                         MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(this, (string)base.Resources["msgTitle23"], (string)base.Resources["msgMessage23"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, null);
                         return;
                     }
-                    // At least one row must be selected. First below throws on an empty selection,
-                    // and that call is outside the try.
+                    // The settings panel is updated below only when at least one row is selected.
                     System.Collections.Generic.List<PROv3Libraries.ProV3VideoSw2Mini> videoSW2s = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<PROv3Libraries.ProV3VideoSw2Mini>(modules.videoSW2MiniSettings.dgdVideoSW2Mini.SelectedItems));
                     VideoSW2Add(videoSW2s);
                     modules.videoSW2MiniSettings.dgdVideoSW2Mini.ItemsSource = _videoSw2List;
                     modules.videoSW2MiniSettings.dgdVideoSW2Mini.Items.Refresh();
-                    // Reset to null first so the bindings re-read the same object.
-                    modules.videoSW2MiniSettings.DataContext = null;
-                    modules.videoSW2MiniSettings.DataContext = System.Linq.Enumerable.First<PROv3Libraries.ProV3VideoSw2Mini>(videoSW2s);
-                    modules.videoSW2MiniSettings.setData(System.Linq.Enumerable.First<PROv3Libraries.ProV3VideoSw2Mini>(videoSW2s));
+                    if (videoSW2s.Count > 0) {
+                        // Reset to null first so the bindings re-read the same object.
+                        modules.videoSW2MiniSettings.DataContext = null;
+                        modules.videoSW2MiniSettings.DataContext = System.Linq.Enumerable.First<PROv3Libraries.ProV3VideoSw2Mini>(videoSW2s);
+                        modules.videoSW2MiniSettings.setData(System.Linq.Enumerable.First<PROv3Libraries.ProV3VideoSw2Mini>(videoSW2s));
+                    }
                 }
             }
         }
@@ -362,7 +363,7 @@ namespace PROv3Manager {
                     AnimateShow = true,
                     AnimateHide = true
                 };
-                if (await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(parentWindow, (string)base.Resources["msgTitleVideoSW2sLoad"], (string)base.Resources["msgMessageVideoSW2sLoad"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, settings) != MahApps.Metro.Controls.Dialogs.MessageDialogResult.Affirmative) {
+                if (await MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(parentWindow, (string)base.Resources["msgTitleVideoSW2sLoad"], (string)base.Resources["msgMessageVideoSW2sLoad"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.AffirmativeAndNegative, settings) != MahApps.Metro.Controls.Dialogs.MessageDialogResult.Affirmative) {
                     isOverwriteConfirmed = false;
                 }
             }
@@ -370,11 +371,11 @@ namespace PROv3Manager {
                 string path = folderPath + "temp.xml";
                 System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(System.Collections.Generic.List<PROv3Libraries.VideoSW2Entry>));
                 try {
-                    System.IO.TextReader textReader = new System.IO.StreamReader(path);
-                    // The deserialized list replaces _videoSw2Entrys outright, so the file must
-                    // hold a list, not the single entry a local save writes.
-                    _videoSw2Entrys = (System.Collections.Generic.List<PROv3Libraries.VideoSW2Entry>)xmlSerializer.Deserialize(textReader);
-                    textReader.Close();
+                    using (System.IO.TextReader textReader = new System.IO.StreamReader(path)) {
+                        // The deserialized list replaces _videoSw2Entrys outright, so the file must
+                        // hold a list, not the single entry a local save writes.
+                        _videoSw2Entrys = (System.Collections.Generic.List<PROv3Libraries.VideoSW2Entry>)xmlSerializer.Deserialize(textReader);
+                    }
                 }
                 catch {
                     MahApps.Metro.Controls.Dialogs.DialogManager.ShowMessageAsync(this, (string)base.Resources["msgTitle23"], (string)base.Resources["msgMessage23"], MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, null);
