@@ -61,7 +61,7 @@ namespace PROv3Manager
                         window,
                         Resources["msgTitleProIOsLoad"].ToString(),
                         Resources["msgMessageProIOsLoad"].ToString(),
-                        MessageDialogStyle.Affirmative,
+                        MessageDialogStyle.AffirmativeAndNegative,
                         sett
                     );
 
@@ -101,11 +101,13 @@ namespace PROv3Manager
                     // own.
                     modules.proIOSettings.dgdProIOs.Items.Refresh();
                     modules.proIOSettings.DataContext = null;
-                    // First() needs at least one selected row. With none it throws
-                    // InvalidOperationException outside the try, and the exception escapes this
-                    // async void method.
-                    modules.proIOSettings.DataContext = tempList.First();
-                    modules.proIOSettings.setData(tempList.First());
+                    // First() needs at least one selected row, so these lines run only when one
+                    // is selected.
+                    if (tempList.Count > 0)
+                    {
+                        modules.proIOSettings.DataContext = tempList.First();
+                        modules.proIOSettings.setData(tempList.First());
+                    }
                 }
             }
         }
@@ -177,7 +179,7 @@ namespace PROv3Manager
                     window,
                     Resources["msgTitleProIOsLoad"].ToString(),
                     Resources["msgMessageProIOsLoad"].ToString(),
-                    MessageDialogStyle.Affirmative,
+                    MessageDialogStyle.AffirmativeAndNegative,
                     sett
                 );
 
@@ -196,9 +198,10 @@ namespace PROv3Manager
                     // Nothing is downloaded here. This reads the shared temp.xml that the cloud
                     // save methods also write, so it must already hold the fetched content when
                     // this runs.
-                    TextReader textReader = new StreamReader(tempFilename);
-                    _io60Entry = (List<IO60Entry>)deserializer.Deserialize(textReader);
-                    textReader.Close();
+                    using (TextReader textReader = new StreamReader(tempFilename))
+                    {
+                        _io60Entry = (List<IO60Entry>)deserializer.Deserialize(textReader);
+                    }
                 }
                 catch
                 {
@@ -318,7 +321,7 @@ namespace PROv3Manager
                         window,
                         Resources["msgTitlePanelsLoad"].ToString(),
                         Resources["msgMessagePanelsLoad"].ToString(),
-                        MessageDialogStyle.Affirmative,
+                        MessageDialogStyle.AffirmativeAndNegative,
                         sett
                     );
 
@@ -473,7 +476,7 @@ namespace PROv3Manager
                     window,
                     Resources["msgTitlePanelsLoad"].ToString(),
                     Resources["msgMessagePanelsLoad"].ToString(),
-                    MessageDialogStyle.Affirmative,
+                    MessageDialogStyle.AffirmativeAndNegative,
                     sett
                 );
 
@@ -489,9 +492,10 @@ namespace PROv3Manager
 
                 try
                 {
-                    TextReader textReader = new StreamReader(tempFilename);
-                    _panelEntrys = (List<PanelEntry>)deserializer.Deserialize(textReader);
-                    textReader.Close();
+                    using (TextReader textReader = new StreamReader(tempFilename))
+                    {
+                        _panelEntrys = (List<PanelEntry>)deserializer.Deserialize(textReader);
+                    }
                 }
                 catch
                 {
@@ -624,8 +628,8 @@ namespace PROv3Manager
         {
             /*************************IF DATA EXIST***************************/
             bool overwriteConfirmed = true;
-            // The prompt here depends on _monitorList being non-empty.
-            if (_monitorList.Count != 0)
+            // The prompt appears only when inside units are already listed.
+            if (_umproList.Count != 0)
             {
                 MainWindow window = (MainWindow)Window.GetWindow(this);
                 var sett = new MetroDialogSettings()
@@ -641,7 +645,7 @@ namespace PROv3Manager
                     window,
                     Resources["msgTitleUMPROsLoad"].ToString(),
                     Resources["msgMessageUMPROsLoad"].ToString(),
-                    MessageDialogStyle.Affirmative,
+                    MessageDialogStyle.AffirmativeAndNegative,
                     sett
                 );
 
@@ -657,9 +661,10 @@ namespace PROv3Manager
 
                 try
                 {
-                    TextReader textReader = new StreamReader(tempFilename);
-                    _umproEntrys = (List<umproEntry>)deserializer.Deserialize(textReader);
-                    textReader.Close();
+                    using (TextReader textReader = new StreamReader(tempFilename))
+                    {
+                        _umproEntrys = (List<umproEntry>)deserializer.Deserialize(textReader);
+                    }
 
                 }
                 catch
@@ -738,10 +743,11 @@ namespace PROv3Manager
             var tempMonitorEntry = new MonitorEntry(device);
 
             var tempText = insideUnits.insideUnitsSettings.txtNewAdministratorPassword.Text;
-            // Convert.ToUInt16 accepts 0 to 65535. An empty or non-numeric box throws
-            // FormatException, and anything above 65535 throws OverflowException; neither is
-            // caught here. Leading zeros are dropped, so "0042" is stored as 42.
-            tempMonitorEntry.Password = Convert.ToUInt16(tempText);
+            // Only a number from 0 to 65535 replaces the password; an empty or non-numeric box
+            // keeps the device's own. Leading zeros are dropped, so "0042" is stored as 42.
+            ushort newPassword;
+            if (UInt16.TryParse(tempText, out newPassword))
+                tempMonitorEntry.Password = newPassword;
             _monitorEntrys.Add(tempMonitorEntry);
         }
         public void AddXPro800(ProV3xPro800Class device)
@@ -751,8 +757,10 @@ namespace PROv3Manager
             var tempXPro800Entry = new XPro800Entry(device);
             var tempText = insideUnits.insideUnitsSettings.txtNewAdministratorPassword.Text;
             // Same parsing rule as in AddMonitor: only 0 to 65535 is accepted, and other text
-            // throws.
-            tempXPro800Entry.Password = Convert.ToUInt16(tempText);
+            // keeps the device's password.
+            ushort newPassword;
+            if (UInt16.TryParse(tempText, out newPassword))
+                tempXPro800Entry.Password = newPassword;
             _xpro800Entrys.Add(tempXPro800Entry);
         }
         public void AddVideoSW2(ProV3VideoSw2Mini device)
@@ -762,8 +770,10 @@ namespace PROv3Manager
             var temp = new VideoSW2Entry(device);
             var tempText = modules.videoSW2MiniSettings.txtNewAdministratorPassword.Text;
             // Same parsing rule as in AddMonitor: only 0 to 65535 is accepted, and other text
-            // throws.
-            temp.Password = Convert.ToUInt16(tempText);
+            // keeps the device's password.
+            ushort newPassword;
+            if (UInt16.TryParse(tempText, out newPassword))
+                temp.Password = newPassword;
             _videoSw2Entrys.Add(temp);
         }
 
@@ -775,8 +785,10 @@ namespace PROv3Manager
             var temp = new IO60Entry(device);
             var tempText = modules.proIOSettings.txtNewAdministratorPassword.Text;
             // Same parsing rule as in AddMonitor: only 0 to 65535 is accepted, and other text
-            // throws.
-            temp.Password = Convert.ToUInt16(tempText);
+            // keeps the device's password.
+            ushort newPassword;
+            if (UInt16.TryParse(tempText, out newPassword))
+                temp.Password = newPassword;
             _io60Entry.Add(temp);
         }
     }
