@@ -29,10 +29,11 @@ namespace PROv3Manager
 
         // Set password in entry.Password;
         string password = panels.panelsettings.txtNewAdministratorPassword.Text;
-        // Convert.ToUInt16 throws FormatException for empty or non-numeric text and
-        // OverflowException above 65535. The list was already cleared, so it may be left empty or
-        // partly filled.
-        entry.Password = Convert.ToUInt16(password);
+        // Only a number from 0 to 65535 replaces the password; empty or non-numeric text keeps
+        // the panel's own.
+        ushort newPassword;
+        if (UInt16.TryParse(password, out newPassword))
+          entry.Password = newPassword;
 
         _panelEntrys.Add(entry);
       }
@@ -48,8 +49,10 @@ namespace PROv3Manager
         // Set password in entry.Password;
         string password = panels.panelsettings.txtNewAdministratorPassword.Text;
         // Same parsing rule as in AddPanel: only whole numbers from 0 to 65535 are accepted,
-        // anything else throws.
-        entry.Password = Convert.ToUInt16(password);
+        // anything else keeps the device's password.
+        ushort newPassword;
+        if (UInt16.TryParse(password, out newPassword))
+          entry.Password = newPassword;
 
         _panelZSEntrys.Add(entry);
       }
@@ -65,8 +68,10 @@ namespace PROv3Manager
         // Set password in entry.Password;
         string password = panels.panelsettings.txtNewAdministratorPassword.Text;
         // Same parsing rule as in AddPanel: only whole numbers from 0 to 65535 are accepted,
-        // anything else throws.
-        entry.Password = Convert.ToUInt16(password);
+        // anything else keeps the device's password.
+        ushort newPassword;
+        if (UInt16.TryParse(password, out newPassword))
+          entry.Password = newPassword;
 
         _moduloEntrys.Add(entry);
       }
@@ -81,8 +86,10 @@ namespace PROv3Manager
         // Set password in entry.Password;
         string password = insideUnits.insideUnitsSettings.txtNewAdministratorPassword.Text;
         // Same parsing rule as in AddPanel: only whole numbers from 0 to 65535 are accepted,
-        // anything else throws.
-        entry.Password = Convert.ToUInt16(password);
+        // anything else keeps the device's password.
+        ushort newPassword;
+        if (UInt16.TryParse(password, out newPassword))
+          entry.Password = newPassword;
 
       _umproEntrys.Add(entry);
     }
@@ -95,8 +102,10 @@ namespace PROv3Manager
       // Set password in entry.Password;
       string password = multigate.multigateSettings.txtNewAdministratorPassword.Text;
       // Same parsing rule as in AddPanel: only whole numbers from 0 to 65535 are accepted,
-      // anything else throws.
-      entry.Password = Convert.ToUInt16(password);
+      // anything else keeps the device's password.
+      ushort newPassword;
+      if (UInt16.TryParse(password, out newPassword))
+        entry.Password = newPassword;
 
       _multigateEntrys.Add(entry);
     }
@@ -457,7 +466,18 @@ namespace PROv3Manager
       // When communication is in progress, the refreshing of connetected devices must be stopped. After sending firmware will start again.
       tmrRefreshConnectedDevice.Stop();
 
-      System.Threading.Thread thrd = new System.Threading.Thread(FirmwareSendingThread);
+      Exception sendingError = null;
+      System.Threading.Thread thrd = new System.Threading.Thread(() =>
+      {
+        try
+        {
+          FirmwareSendingThread();
+        }
+        catch (Exception ex)
+        {
+          sendingError = ex;
+        }
+      });
       thrd.Start();
 
       while (thrd.IsAlive == true)
@@ -472,6 +492,10 @@ namespace PROv3Manager
       // The refresh timer is restarted only after the sending thread has ended, so its
       // examinations never overlap the transfer.
       tmrRefreshConnectedDevice.Start();
+      if (sendingError != null)
+      {
+        throw sendingError;
+      }
     }
 
     private void FirmwareSendingThread()
