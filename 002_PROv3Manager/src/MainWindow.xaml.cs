@@ -175,6 +175,7 @@ namespace PROv3Manager
 				if (MessageBox.Show((string)Resources["msgApplicationAlreadyOpen"], "SELVEDEX PRO 3 MANAGER", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
 				{
 					this.Close();
+					Environment.Exit(0);
 				}
 				else
 				{
@@ -300,29 +301,35 @@ namespace PROv3Manager
 				//wyświetlanie wiadomości o dostępności aktualizacji i zapytanie czy chce zainstalować
 				if (await DialogManager.ShowMessageAsync(this, (string)Resources["msgTitleProgramUpdate"], (string)Resources["msgProgramUpdate"], MessageDialogStyle.AffirmativeAndNegative, mySettings) == MessageDialogResult.Affirmative)
 				{
-
-					string filename = folderPath + "temp.msi";
-					//pobranie pliku z wersją instalacji
-					WebClient webclient = new WebClient();
-					webclient.DownloadFile(path, filename);
-
-					//obliczenie hash md5 pobranego pliku
-					MD5CryptoServiceProvider md5test = new MD5CryptoServiceProvider();
-					FileStream fileStream = new FileStream(filename, FileMode.Open);
-					var calculatedMD5 = md5test.ComputeHash(fileStream);
-					StringBuilder builder = new StringBuilder();
-
-					for (int i = 0; i < calculatedMD5.Length; i++)
+					try
 					{
-						builder.Append(calculatedMD5[i].ToString("x2"));
+						string filename = folderPath + "temp.msi";
+						//pobranie pliku z wersją instalacji
+						WebClient webclient = new WebClient();
+						webclient.DownloadFile(path, filename);
+
+						//obliczenie hash md5 pobranego pliku
+						MD5CryptoServiceProvider md5test = new MD5CryptoServiceProvider();
+						FileStream fileStream = new FileStream(filename, FileMode.Open);
+						var calculatedMD5 = md5test.ComputeHash(fileStream);
+						StringBuilder builder = new StringBuilder();
+
+						for (int i = 0; i < calculatedMD5.Length; i++)
+						{
+							builder.Append(calculatedMD5[i].ToString("x2"));
+						}
+						fileStream.Close();
+
+						//sprawdzenie czy hashe są zgodne
+						if (builder.ToString().Equals(md5))
+						{
+							//rozpoczęcie instalacji programy
+							InstallPackage(filename);
+						}
 					}
-					fileStream.Close();
-
-					//sprawdzenie czy hashe są zgodne
-					if (builder.ToString().Equals(md5))
+					catch
 					{
-						//rozpoczęcie instalacji programy
-						InstallPackage(filename);
+						await DialogManager.ShowMessageAsync(this, (string)Resources["msgTitleUpdateError"], (string)Resources["msgUpdateError"], MessageDialogStyle.Affirmative);
 					}
 				}
 			});
@@ -675,6 +682,7 @@ namespace PROv3Manager
 			}
 			else
 			{
+				fs.Close();
 				//zatrzymanie timera odświeżania listy znalezionych urządzeń
 				tmrRefreshConnectedDevice.Stop();
 			}
