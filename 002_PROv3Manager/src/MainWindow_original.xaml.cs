@@ -548,7 +548,7 @@ namespace PROv3Manager
                 tempPanel = _panelToEdit;
 
                 
-                communicator.GetIsPanelZS(ref tempPanel, ref hwSender, ref hwChecker);
+                isPanelZS = communicator.GetIsPanelZS(ref tempPanel, ref hwSender, ref hwChecker);
 
                 if( _umproList !=null && _umproList.Count > 0)
                 {
@@ -593,6 +593,8 @@ namespace PROv3Manager
 
             // timerBlock is cleared here once the write has finished, whatever the result.
             timerBlock = false;
+            if (ProgressAlert.IsOpen) { await ProgressAlert.CloseAsync(); }
+            Mouse.OverrideCursor = null;
            
             if (isSuccess)
             {
