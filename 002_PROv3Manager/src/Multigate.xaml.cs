@@ -145,6 +145,10 @@ namespace PROv3Manager
                 {
                     var castedDevice = (ProV3DeviceClass)item;
                     var tempMultigate = mainWindow.readedMultigateList.Find(x => ((ProV3DeviceClass)x).MAC == castedDevice.MAC);
+                    if (tempMultigate == null)
+                    {
+                        continue;
+                    }
                     // A row that differs from its read copy (same MAC) adds that copy once, and
                     // then rows are made bold again.
                     if (!((ProV3MultigateClass)item).Compare(tempMultigate))
