@@ -257,10 +257,10 @@ namespace PROv3Manager
 
                             ProV3PanelClass tempPanel = win.readedPanelList.Find(x => x.MAC == castedDevice.MAC);
 
-                            // A device with no read copy ends the whole handler. The button and
-                            // label updates below are then skipped for this selection change.
+                            // A device with no read copy is skipped. The other rows and the button
+                            // and label updates below still run for this selection change.
                             if (castedDevice == null || tempPanel == null)
-                                return;
+                                break;
 
                             // A false Compare marks the device as edited. The read copy, not the
                             // grid row, is stored, and a MAC already in the list is not added
@@ -283,7 +283,7 @@ namespace PROv3Manager
                             ProV3PanelZSClass tempPanelZS = win.readedPanelZSList.Find(x => x.MAC == castedDevice.MAC);
 
                             if (castedDevice == null || tempPanelZS == null)
-                                return;
+                                break;
                             
 
                             if (!((ProV3PanelZSClass)obj).Compare(tempPanelZS))
@@ -304,7 +304,7 @@ namespace PROv3Manager
                             ProV3ModuloClass tempModulo = win.readedModuloList.Find(x => x.MAC == castedDevice.MAC);
 
                             if (castedDevice == null || tempModulo == null)
-                                return;
+                                break;
 
                             if (!((ProV3ModuloClass)obj).Compare(tempModulo))
                             {
