@@ -77,6 +77,10 @@ namespace PROv3Manager
 
         private void btnSelectOk_Click(object sender, RoutedEventArgs e)
         {
+            if (lvApartmentList.SelectedItems.Count == 0)
+            {
+                return;
+            }
             this.DialogResult = true;
         }
 
