@@ -107,6 +107,8 @@ namespace PROv3Manager
         private void btnSelectOk_Click(object sender, RoutedEventArgs e)
         {
             // Setting DialogResult closes the window; the caller then reads Apartment.
+            if (lvApartmentList.SelectedItems.Count == 0)
+                return;
             DialogResult = true;
         }
 
