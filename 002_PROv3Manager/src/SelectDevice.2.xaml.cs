@@ -82,7 +82,12 @@ namespace PROv3Manager
             _results = cboSelectDevice.SelectedItem as ProV3DeviceClass;
             // The password must parse as a 16-bit unsigned number; an empty box keeps the device's
             // existing PasswordToUnlock.
-            if (!String.IsNullOrEmpty(pwdManagementPassword.Text)) _results.PasswordToUnlock = Convert.ToUInt16(pwdManagementPassword.Text);
+            if (!String.IsNullOrEmpty(pwdManagementPassword.Text))
+            {
+                ushort pwd;
+                if (!UInt16.TryParse(pwdManagementPassword.Text, out pwd)) { _results = null; return; }
+                _results.PasswordToUnlock = pwd;
+            }
             MainWindow mw = (MainWindow)System.Windows.Application.Current.MainWindow;
             // The main window keeps its own copy of the password for later commands.
             mw.pass = _results.PasswordToUnlock;
