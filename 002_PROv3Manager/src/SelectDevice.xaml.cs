@@ -66,11 +66,17 @@ namespace PROv3Manager
             this._results = cboSelectDevice.SelectedItem as ProV3DeviceClass;
             
             // An empty code keeps the device's existing PasswordToUnlock, and the main window gets
-            // that same value. Otherwise the text must parse as UInt16 (0 to 65535) or Convert
-            // throws.
+            // that same value. Otherwise the text must parse as UInt16 (0 to 65535), else the
+            // window stays open with no result.
             if (!string.IsNullOrEmpty(pwdManagementPassword.Text))
             {
-                this._results.PasswordToUnlock = Convert.ToUInt16(pwdManagementPassword.Text);
+                ushort code;
+                if (!UInt16.TryParse(pwdManagementPassword.Text, out code))
+                {
+                    this._results = null;
+                    return;
+                }
+                this._results.PasswordToUnlock = code;
             }
 
             ((MainWindow)Application.Current.MainWindow).pass = this._results.PasswordToUnlock;
