@@ -72,7 +72,12 @@ namespace PROv3Manager
                     break;
             }
 
-            string theme = Properties.Settings.Default.Theme;
+            // Save stores the chosen theme inside the Colors URI, so read it from there first.
+            string theme = Properties.Settings.Default.Colors;
+            if (!theme.Contains("Light") && !theme.Contains("Dark"))
+            {
+                theme = Properties.Settings.Default.Theme;
+            }
             if (theme.Contains("Light"))
             {
                 cboTheme.SelectedIndex = 0;
