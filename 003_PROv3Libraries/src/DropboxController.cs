@@ -125,9 +125,9 @@ namespace PROv3Libraries
         //dodatkowo zapisywana jest data modyfikacji oraz dokument id.
         public async Task ListRootFolder()
         {
-            // The using block disposes the shared client when listing ends, so later calls through
-            // dbxClient use a disposed client.
-            using (var dbx = dbxClient)
+            // The shared client stays open when listing ends, so later calls through
+            // dbxClient can still use it.
+            var dbx = dbxClient;
             {
                 //lista wszystkich dokumentów w lokalizacji
                 ListFolderResult list = await dbx.Files.ListFolderAsync(string.Empty); 
