@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace PROv3Libraries
 {
@@ -173,8 +174,7 @@ namespace PROv3Libraries
 
         }       
         /// <summary>
-        /// ButtonList is assigned by reference, so the copy and the source share one list and a
-        /// later frame-1 read on either adds to both.
+        /// ButtonList is copied into a new list, so the copy and the source do not share one list.
         /// </summary>
         public ProV3PanelClass(ProV3PanelClass other)
         {
@@ -187,7 +187,7 @@ namespace PROv3Libraries
             ResetDisabled = other.ResetDisabled;
             InputDelay = other.InputDelay;
             InputRingAddress = other.InputRingAddress;
-            ButtonList = other.ButtonList;
+            ButtonList = other.ButtonList == null ? null : new List<UInt16>(other.ButtonList);
             InputType = other.InputType;
             // Frame-level data such as _ConfigBytes bits not exposed as properties and _tempByte
             // are not copied here.
@@ -319,9 +319,8 @@ namespace PROv3Libraries
             if (ResetDisabled != other.ResetDisabled) { return false; };
             if (InputDelay != other.InputDelay) { return false; };
             if (InputRingAddress != other.InputRingAddress) { return false; };
-            // Compares list references, not contents, so two separately read lists with equal
-            // codes count as different.
-            if (ButtonList != other.ButtonList) { return false; };
+            // Compares list contents, so two separately read lists with equal codes count as equal.
+            if (ButtonList != other.ButtonList && (ButtonList == null || other.ButtonList == null || !ButtonList.SequenceEqual(other.ButtonList))) { return false; };
             if (InputType != other.InputType) { return false; };
             if (Password != other.Password) { return false; };
 
