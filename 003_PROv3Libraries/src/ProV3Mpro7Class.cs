@@ -154,12 +154,12 @@ namespace PROv3Libraries
                     if (_modeConfigFromDpsw == ModeConfigFromDpsw.Dipswitch) flagsByte = 0x01; else flagsByte = 0x00;
                     // Bit 1 is set when IntercomNew is false, the opposite of the decode, where
                     // bit 7 of byte 3 marks it.
-                    if (_IntercomNew) flagsByte = flagsByte; else flagsByte += 0x02;
-                    if (_abilityToAutoOpening) flagsByte += 0x04; else flagsByte = flagsByte;
-                    if (_abilityToPreview) flagsByte += 0x08; else flagsByte = flagsByte;
-                    if (_enableAutoOpening) flagsByte += 0x10; else flagsByte = flagsByte;
-                    if (_enablePreview) flagsByte += 0x20; else flagsByte = flagsByte;
-                    if (_enableAutoCallEnd) flagsByte += 0x40; else flagsByte = flagsByte;
+                    if (!_IntercomNew) flagsByte += 0x02;
+                    if (_abilityToAutoOpening) flagsByte += 0x04;
+                    if (_abilityToPreview) flagsByte += 0x08;
+                    if (_enableAutoOpening) flagsByte += 0x10;
+                    if (_enablePreview) flagsByte += 0x20;
+                    if (_enableAutoCallEnd) flagsByte += 0x40;
                     retVal.Add(flagsByte);
 
                     // Here the intercom address goes in a byte of its own, where the decode also
