@@ -30,7 +30,7 @@ public class WriteApartmentsTests
         hwSender.FromApto = 1;
         hwSender.ToApto = 4;
 
-        // WriteApartments (MainWindow.5.xaml.cs), step by step.
+        // WriteApartments (MainWindow.Cards.cs), step by step.
         communicator.LockCodeChange(ref hwSender, true, devices, _panelToEdit);
         Assert.True(monitor.HeldByWrite);
         communicator.ApartmentClear(ref _panelToEdit, ref hwSender, ref hwChecker);
