@@ -312,11 +312,11 @@ namespace PROv3Libraries
             // GetDevType, which maps them to eDT_NotDeclared.
             _eThisDevType = (eDevType)sourceArray[4];
             _SoftVer = 0;
-            for(int iterator = 0; iterator < 3; iterator++)
+            for(int iterator = 0; iterator < Constants.SIZEOF_VER_FLD; iterator++)
             {
                 // Firmware bytes 5..7 are big-endian with byte 5 as the major part: 03 00 06 gives
                 // 0x030006, which SoftVerString shows as "3.0.6".
-                _SoftVer += ((uint)sourceArray[5 + iterator] << (2 - iterator)*8);
+                _SoftVer += ((uint)sourceArray[5 + iterator] << (Constants.SIZEOF_VER_FLD - 1 - iterator)*8);
             }
             if (1 == (sourceArray[8] & 0x01))
                 _FlagUnock = true;

@@ -100,12 +100,12 @@ namespace PROv3Libraries
             {
                 case 0:
                     _SoftVer = 0;
-                    for (int i = 0; i < 3; i++)
+                    for (int i = 0; i < Constants.SIZEOF_VER_FLD; i++)
                     {
                         // Bytes 1..3 form a big-endian 24-bit version, e.g. 0x01,0x02,0x03 gives
                         // 0x010203; byte 0 is skipped, so DevType is not set here as it is in the
                         // panel.
-                        _SoftVer = (UInt32)(_SoftVer + ((uint)(sourceArray[1 + i]) << (((2) - i) * 8)));
+                        _SoftVer = (UInt32)(_SoftVer + ((uint)(sourceArray[1 + i]) << ((Constants.SIZEOF_VER_FLD - 1 - i) * 8)));
                     }
                     if (1 == (sourceArray[4 + 0] & 0x01))
                     {

@@ -205,9 +205,9 @@ namespace PROv3Libraries
                     // Byte 0 of frame 0 is the device type; only this base version sets it.
                     DevType = (eDevType)sourceArray[0];
                     _SoftVer = 0;
-                    for (int i = 0; i < 3; i++)
+                    for (int i = 0; i < Constants.SIZEOF_VER_FLD; i++)
                     {
-                        _SoftVer = (UInt32)(_SoftVer + ((uint)(sourceArray[1 + i]) << (((2) - i) * 8)));
+                        _SoftVer = (UInt32)(_SoftVer + ((uint)(sourceArray[1 + i]) << ((Constants.SIZEOF_VER_FLD - 1 - i) * 8)));
                     }
                     if (1 == (sourceArray[4 + 0] & 0x01))
                     {
@@ -399,9 +399,9 @@ namespace PROv3Libraries
             {
                 case 0:
                     _SoftVer = 0;
-                    for (int i = 0; i < 3; i++)
+                    for (int i = 0; i < Constants.SIZEOF_VER_FLD; i++)
                     {
-                        _SoftVer = (UInt32)(_SoftVer + ((uint)(sourceArray[1 + i]) << (((2) - i) * 8)));
+                        _SoftVer = (UInt32)(_SoftVer + ((uint)(sourceArray[1 + i]) << ((Constants.SIZEOF_VER_FLD - 1 - i) * 8)));
                     }
                     if (1 == (sourceArray[4 + 0] & 0x01))
                     {

@@ -42,9 +42,9 @@ namespace PROv3Libraries
                     // DevVersion
                     _SoftVer = 0;
                     // Bytes 1..3 are the version, high byte first: 01 02 03 gives 0x010203.
-                    for (int i = 0; i < 3; i++)
+                    for (int i = 0; i < Constants.SIZEOF_VER_FLD; i++)
                     {
-                        _SoftVer += (UInt32)sourceArray[1 + i] << (2 - i) * 8;
+                        _SoftVer += (UInt32)sourceArray[1 + i] << (Constants.SIZEOF_VER_FLD - 1 - i) * 8;
                     }
 
                     // FlagUnlock
