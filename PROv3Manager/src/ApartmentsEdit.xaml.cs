@@ -262,7 +262,7 @@ namespace PROv3Manager
             {
                 if (txtApartmentCode.Text.Length != 4 && txtApartmentCode.Text.Length != 0)
                 {
-                    _ = DialogManager.ShowMessageAsync(Application.Current.MainWindow as MetroWindow, (string)((MainWindow)Window.GetWindow(this)).Resources["msgTitle26"], (string)((MainWindow)Window.GetWindow(this)).Resources["msgMessage26"]);
+                    _ = DialogManager.ShowMessageAsync(Application.Current.MainWindow as MetroWindow, (string)win.Resources["msgTitle26"], (string)win.Resources["msgMessage26"]);
                 }
                 else
                 {
@@ -274,7 +274,7 @@ namespace PROv3Manager
                     {
                         if (_apartmentToEdit.Number != currentApartmentNumber || _apartmentToEdit.Description == null)
                         {
-                            _ = DialogManager.ShowMessageAsync(Application.Current.MainWindow as MetroWindow, (string)((MainWindow)Window.GetWindow(this)).Resources["msgTitle27"], (string)((MainWindow)Window.GetWindow(this)).Resources["msgMessage27"]);
+                            _ = DialogManager.ShowMessageAsync(Application.Current.MainWindow as MetroWindow, (string)win.Resources["msgTitle27"], (string)win.Resources["msgMessage27"]);
                         }
                         else
                         {
@@ -345,7 +345,7 @@ namespace PROv3Manager
             }
             else
             {
-                _ = DialogManager.ShowMessageAsync(Application.Current.MainWindow as MetroWindow, (string)((MainWindow)Window.GetWindow(this)).Resources["msgTitle17"], (string)((MainWindow)Window.GetWindow(this)).Resources["msgMessage17"]);
+                _ = DialogManager.ShowMessageAsync(Application.Current.MainWindow as MetroWindow, (string)win.Resources["msgTitle17"], (string)win.Resources["msgMessage17"]);
 
             }
 
