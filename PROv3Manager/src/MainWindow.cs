@@ -577,6 +577,14 @@ namespace PROv3Manager
         hwSender.Transciver = HardwareCommunicator.HardwareCommunicatorClass.eSelvedexDev.eAD_CdnUsb;
         UpdateComunicationTabstrip();
       }    
+      // When Direct USB was changed
+      if (hwChecker.GetDirectUsbSatus != _lastDirectUsbStatus)
+      {
+        _lastDirectUsbStatus = hwChecker.GetDirectUsbSatus;
+        // If was changet then set tunnel to Direct USB
+        hwSender.Transciver = HardwareCommunicator.HardwareCommunicatorClass.eSelvedexDev.eAD_DirectUsb;
+        UpdateComunicationTabstrip();
+      }
       // When PRO USB ST was changed
       if (hwChecker.GetProUsbSTStatus != _lastProUsbSTStatus)
       {
