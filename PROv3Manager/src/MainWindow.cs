@@ -581,7 +581,7 @@ namespace PROv3Manager
       if (hwChecker.GetDirectUsbSatus != _lastDirectUsbStatus)
       {
         _lastDirectUsbStatus = hwChecker.GetDirectUsbSatus;
-        // If was changet then set tunnel to Direct USB
+        // If it changed, set the tunnel to Direct USB
         hwSender.Transciver = HardwareCommunicator.HardwareCommunicatorClass.eSelvedexDev.eAD_DirectUsb;
         UpdateComunicationTabstrip();
       }
