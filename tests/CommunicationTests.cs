@@ -25,8 +25,12 @@ public class CommunicationTests
         SimDevice[] devices = { new SimDevice(), new SimDevice { Mac = 0x88776655, Type = DevType.eDT_UMPRO4, Version = 0x030007 } };
         using DeviceSimulator sim = new DeviceSimulator(viaProUsbSt, devices.Take(viaProUsbSt ? 2 : 1).ToArray());
         HardwareCommunicatorClass hw = sim.Link;
+        // An unlock before the search holds the tunnel open; the flag must still tell the tunnel's state after it.
+        comm.UnlockProV3Device(ref hw, new ProV3PanelClass { MAC = devices[0].Mac });
         List<ProV3DeviceClass> found = comm.GetConnectedProV3Devices(ref hw, ref hw);
         Assert.Equal(sim.Devices.Select(d => (d.Mac, d.Type, d.Version)), found.Select(f => (f.MAC, f.DevType, f.SoftVer)));
+        Thread.Sleep(300);   // the simulator takes the last frame
+        Assert.Equal(sim.TunnelOpen, hw.tunnelOpened);
     }
 
     // A device holds what DevPrepareToWrite builds from a seed; ExamineProV3Device must read every
@@ -159,14 +163,17 @@ public class CommunicationTests
 
     internal static List<RfidCard> Cards(params uint[] ids) => ids.Select(id => new RfidCard { cardID = id }).ToList();
 
-    [Fact]
-    public void ReadCard_GivesTheCardAtThePanelsReader()
+    // A silent reader gives the default card (ID 0), which the card dialog treats as no card.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ReadCard_GivesTheCardAtThePanelsReader(bool silent)
     {
-        SimDevice dev = new SimDevice { Card = 0x12345678 };
+        SimDevice dev = new SimDevice { Card = 0x12345678, Silent = silent };
         using DeviceSimulator sim = new DeviceSimulator(false, dev);
         HardwareCommunicatorClass hw = sim.Link;
         ProV3PanelClass panel = new ProV3PanelClass { MAC = dev.Mac };
-        Assert.Equal(0x12345678u, comm.ReadCard(ref panel, ref hw, ref hw).cardID);
+        Assert.Equal(silent ? 0u : 0x12345678u, comm.ReadCard(ref panel, ref hw, ref hw).cardID);
     }
 
     [Fact]

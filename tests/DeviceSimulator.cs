@@ -120,6 +120,7 @@ internal sealed class DeviceSimulator : IDisposable
     public readonly List<SimDevice> Devices;
     public readonly HardwareCommunicatorClass Link;
     private bool tunnelOpen;
+    public bool TunnelOpen => tunnelOpen;
     private readonly bool st;
     private readonly List<byte> input = new List<byte>();
     private readonly Thread thread;

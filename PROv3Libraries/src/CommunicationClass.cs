@@ -609,6 +609,7 @@ namespace PROv3Libraries {
                 Send(ref sender);
 
                 CloseTunnel(ref sender);
+                sender.tunnelOpened = false;
                 Thread.Sleep(20);
                 Initialize(eCommOrder.CommOrder_SearchAllDevices);
                 Send(ref sender);
@@ -645,6 +646,7 @@ namespace PROv3Libraries {
                         {
                             //Stop Tunnel
                             CloseTunnel(ref sender);
+                            timer1.Stop();
                             return devices;
                         }
                     }
@@ -1153,7 +1155,7 @@ namespace PROv3Libraries {
                 if (timeOut == true)
                     break;
             }
-            if ((recv[0] == 0x23) && (recv.Length == 5))
+            if ((recv.Length == 5) && (recv[0] == 0x23))
             {
 
                 // The card number arrives most significant byte first, and reversing it suits
@@ -1245,8 +1247,8 @@ namespace PROv3Libraries {
         }
         public eCommExaminationStatus UnlockProV3Device(ref HardwareCommunicatorClass hardware, ProV3DeviceClass device)
         {
-            // This is the one place in this class that sets tunnelOpened. OpenTunnel and
-            // CloseTunnel leave the flag alone.
+            // This is the one place in this class that sets tunnelOpened; the ST search clears it
+            // when it closes the tunnel. OpenTunnel and CloseTunnel leave the flag alone.
             if ((hardware.GetProUsbSTStatus == true) && (hardware.tunnelOpened == false))
             {
                 OpenTunnel(ref hardware);
@@ -1955,12 +1957,14 @@ namespace PROv3Libraries {
                 LoadByte(0x4A); //BELL
                 LoadByte(0x13); //PARAM
                 Send(ref hardware);
-                // This wait has no limit of its own. It repeats ReadCompleteFrame, up to 5 s each
-                // time, until a 0x35 0x55 reply comes.
+                // ReadCompleteFrame is repeated until a 0x35 0x55 reply comes. A silent device
+                // (an empty reply after 5 s) ends the write before the entries are sent.
                 do
                 {
                     recv = ReadCompleteFrame(ref hardware);
-                } while (recv.Length == 0 || recv[0] != 0x35 || recv[1] != 0x55);
+                } while (recv.Length != 0 && (recv[0] != 0x35 || recv[1] != 0x55));
+                if (recv.Length == 0)
+                    return;
 
 
 
@@ -2033,11 +2037,14 @@ namespace PROv3Libraries {
             LoadByte(0xB5); //BELL
             LoadByte(0x13); //PARAM
             Send(ref hardware);
-            // The closing frame waits without limit for any reply whose order byte is 0x35.
+            // The closing frame waits for any reply whose order byte is 0x35; without a reply
+            // the end message is not shown.
             do
             {
                 recv = ReadCompleteFrame(ref hardware);
-            } while (recv.Length == 0 || recv[0] != 0x35);
+            } while (recv.Length != 0 && recv[0] != 0x35);
+            if (recv.Length == 0)
+                return;
             MessageBox.Show("zakończono");
 
         }
