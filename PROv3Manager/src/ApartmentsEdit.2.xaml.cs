@@ -29,6 +29,7 @@ namespace PROv3Manager
 
         private List<RfidCard> addedCards;
         private List<RfidCard> removedCards;
+        private List<RfidCard> originalCards;
         public ApartmentsEdit(ApartmentEntry apartmentToEdit, bool isPanelConnected, bool isAddApartment)
         {
             InitializeComponent();
@@ -45,6 +46,7 @@ namespace PROv3Manager
             // opens with an empty card grid.
             try
             {
+                originalCards = new List<RfidCard>(_apartmentToEdit.AssociatedCards);
                 AddCardsToGrid(_apartmentToEdit.AssociatedCards);
             }
             catch { }
@@ -204,8 +206,8 @@ namespace PROv3Manager
         }
 
         /// <summary>
-        /// Cancel removes the added cards first and then re-adds the removed ones. Re-added cards
-        /// go to the end, so the card order can differ from before editing.
+        /// Cancel removes the added cards first and then re-adds the removed ones. The cards are
+        /// then put back in their order from before editing, so the Master card stays first.
         /// </summary>
         private void btnCancelEdition_Click(object sender, RoutedEventArgs e)
         {
@@ -218,6 +220,7 @@ namespace PROv3Manager
             {
                 _apartmentToEdit.AssociatedCards.Add(temp);
             }
+            _apartmentToEdit.AssociatedCards.Sort((a, b) => originalCards.IndexOf(a).CompareTo(originalCards.IndexOf(b)));
 
             AddCardsToGrid(_apartmentToEdit.AssociatedCards);
             addedCards.Clear();

@@ -22,6 +22,7 @@ namespace PROv3Manager
 
         List<RfidCard> addedCards;
         List<RfidCard> removedCards;
+        List<RfidCard> originalCards;
         
         public ApartmentsEdit(ApartmentEntry apartmentToEdit, bool isPanelConnected, bool isAddApartment)
         {
@@ -40,7 +41,7 @@ namespace PROv3Manager
             removedCards = new List<RfidCard>();
 
             // Exceptions here are ignored, e.g. a null AssociatedCards list throws in the foreach.
-            try { AddCardsToGrid(_apartmentToEdit.AssociatedCards); } catch { }
+            try { originalCards = new List<RfidCard>(_apartmentToEdit.AssociatedCards); AddCardsToGrid(_apartmentToEdit.AssociatedCards); } catch { }
 
             // Adding cards needs a connected panel; the button starts disabled in XAML.
             if (this.isPanelConnected)
@@ -217,9 +218,9 @@ namespace PROv3Manager
         }
 
         /// <summary>
-        /// Undoes card changes made since the editor opened: added cards are removed and removed
-        /// cards are appended again. Appending changes the order. With cards A, B, C, deleting A
-        /// and cancelling gives B, C, A, so B is now shown as Master.
+        /// Undoes card changes made since the editor opened: added cards are removed, removed
+        /// cards are added again, and the cards are put back in their first order. With cards A,
+        /// B, C, deleting A and cancelling gives A, B, C again, so A stays Master.
         /// </summary>
         private void btnCancelEdition_Click(object sender, RoutedEventArgs e)
         {
@@ -236,6 +237,7 @@ namespace PROv3Manager
             }
             try
             {
+                _apartmentToEdit.AssociatedCards.Sort((a, b) => originalCards.IndexOf(a).CompareTo(originalCards.IndexOf(b)));
                 AddCardsToGrid(_apartmentToEdit.AssociatedCards);
             }
             catch (Exception)

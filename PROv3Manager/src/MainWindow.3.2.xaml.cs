@@ -47,16 +47,15 @@ namespace PROv3Manager
             PanelSettings	panelSettingsView = new PanelSettings();
             // The password must be exactly four characters. Any four digits fit in a UInt16
             // because 9999 is below 65535. Leading zeros are not kept: "0042" is stored as 42.
-            if (panels.panelsettings.txtNewAdministratorPassword.Text.Length == 4)
+            ushort newPassword;
+            if (panels.panelsettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(panels.panelsettings.txtNewAdministratorPassword.Text, out newPassword))
             {
-                // This conversion runs outside the try below, so a four-character entry that is
-                // not a number throws from this method.
-                _panelToEdit.Password = Convert.ToUInt16(panels.panelsettings.txtNewAdministratorPassword.Text);
+                _panelToEdit.Password = newPassword;
             }
             else
             {
-                // A wrong-length password stops before anything is sent, so the spinner stays
-                // active and the icon stays hidden.
+                // A password that is not four digits stops before anything is sent, so the spinner
+                // stays active and the icon stays hidden.
                 DialogManager.ShowMessageAsync(this, (string)parent.Resources["msgWrongNewPasswordMessage_caption"], (string)parent.Resources["msgWrongNewPasswordMessage"], MessageDialogStyle.Affirmative, null);
                 return;
             }
@@ -99,9 +98,10 @@ namespace PROv3Manager
             dashboard.prgSettingsSaved.IsActive = true;
 
             MainWindow parent = ((MainWindow)Window.GetWindow(this));
-            if (proIO.proIOSettings.txtNewAdministratorPassword.Text.Length == 4)
+            ushort newPassword;
+            if (proIO.proIOSettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(proIO.proIOSettings.txtNewAdministratorPassword.Text, out newPassword))
             {
-                _ioMiniToEdit.Password = Convert.ToUInt16(proIO.proIOSettings.txtNewAdministratorPassword.Text);
+                _ioMiniToEdit.Password = newPassword;
             }
             else
             {
@@ -151,9 +151,10 @@ namespace PROv3Manager
             dashboard.prgSettingsSaved.IsActive = true;
 
             MainWindow parent = ((MainWindow)Window.GetWindow(this));
-            if (videoSW2.videoSW2Settings.txtNewAdministratorPassword.Text.Length == 4)
+            ushort newPassword;
+            if (videoSW2.videoSW2Settings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(videoSW2.videoSW2Settings.txtNewAdministratorPassword.Text, out newPassword))
             {
-                _videoSw2MiniToEdit.Password = Convert.ToUInt16(videoSW2.videoSW2Settings.txtNewAdministratorPassword.Text);
+                _videoSw2MiniToEdit.Password = newPassword;
             }
             else
             {
@@ -217,9 +218,10 @@ namespace PROv3Manager
 
                 // The text does not change inside the loop, so a bad length always returns on the
                 // first panel, before any write.
-                if (panels.panelsettings.txtNewAdministratorPassword.Text.Length == 4)
+                ushort newPassword;
+                if (panels.panelsettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(panels.panelsettings.txtNewAdministratorPassword.Text, out newPassword))
                 {
-                    device.Password = Convert.ToUInt16(panels.panelsettings.txtNewAdministratorPassword.Text);
+                    device.Password = newPassword;
                 }
                 else
                 {
@@ -296,9 +298,10 @@ namespace PROv3Manager
                     devicePassword = panels.panelsettings.txtNewAdministratorPassword.Text;
                     break;
             }
-            if (devicePassword.Length == 4)
+            ushort newPassword;
+            if (devicePassword.Length == 4 && UInt16.TryParse(devicePassword, out newPassword))
             {
-                device.Password = Convert.ToUInt16(devicePassword);
+                device.Password = newPassword;
                 flagOk = true;
             }
             else
@@ -421,9 +424,10 @@ namespace PROv3Manager
                 numItems++;
                 // The password is checked per panel, but a bad length always returns on the first
                 // one, before any write.
-                if (panels.panelsettings.txtNewAdministratorPassword.Text.Length == 4)
+                ushort newPassword;
+                if (panels.panelsettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(panels.panelsettings.txtNewAdministratorPassword.Text, out newPassword))
                 {
-                    device.Password = Convert.ToUInt16(panels.panelsettings.txtNewAdministratorPassword.Text);
+                    device.Password = newPassword;
                 }
                 else
                 {
@@ -480,9 +484,10 @@ namespace PROv3Manager
             {
                 // The password is checked before numItems is incremented and before any field is
                 // copied, so a bad length leaves the first switch untouched.
-                if (videoSW2.videoSW2Settings.txtNewAdministratorPassword.Text.Length == 4)
+                ushort newPassword;
+                if (videoSW2.videoSW2Settings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(videoSW2.videoSW2Settings.txtNewAdministratorPassword.Text, out newPassword))
                 {
-                    device.Password = Convert.ToUInt16(videoSW2.videoSW2Settings.txtNewAdministratorPassword.Text);
+                    device.Password = newPassword;
                 }
                 else
                 {
@@ -548,9 +553,10 @@ namespace PROv3Manager
             
             foreach (ProV3VideoSw2Mini device in _videoSw2List)
             {
-                if (videoSW2.videoSW2Settings.txtNewAdministratorPassword.Text.Length == 4)
+                ushort newPassword;
+                if (videoSW2.videoSW2Settings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(videoSW2.videoSW2Settings.txtNewAdministratorPassword.Text, out newPassword))
                 {
-                    device.Password = Convert.ToUInt16(videoSW2.videoSW2Settings.txtNewAdministratorPassword.Text);
+                    device.Password = newPassword;
                 }
                 else
                 {
@@ -611,9 +617,10 @@ namespace PROv3Manager
             {
                 // A bad length returns on the first module, before any field is copied or any
                 // device is written.
-                if (proIO.proIOSettings.txtNewAdministratorPassword.Text.Length == 4)
+                ushort newPassword;
+                if (proIO.proIOSettings.txtNewAdministratorPassword.Text.Length == 4 && UInt16.TryParse(proIO.proIOSettings.txtNewAdministratorPassword.Text, out newPassword))
                 {
-                    device.Password = Convert.ToUInt16(proIO.proIOSettings.txtNewAdministratorPassword.Text);
+                    device.Password = newPassword;
                 }
                 else
                 {
